@@ -1,0 +1,20 @@
+using UnityEngine;
+using Photon.Pun;
+using UnityEngine.SceneManagement;
+
+public class PlayerManager : MonoBehaviour
+{
+    public int teamIndex;
+
+    public PhotonView PV;
+
+    void Start()
+    {
+        
+
+        teamIndex = PhotonNetworkManager.instance.GetOtherPlayerIndex(PV.Owner);
+
+        GameManager.instance.AssignInTeam(this, teamIndex);
+
+    }
+}
