@@ -399,7 +399,7 @@ public class CardManager : MonoBehaviour
                     var banner = HasEquipmentActiveAbility<LordsBannerAbility>();
                     if (banner)
                     {
-                        if (card.rarity >= FirestormIDSystem.RarityType.Epic && card.type == FirestormIDSystem.CardType.Guardian)
+                        if (card.rarity >= FirestormIDSystem.CardRarity.Epic && card.type == FirestormIDSystem.CardType.Guardian)
                         {
                             modifiedCost -= 2;
                         }
@@ -440,7 +440,7 @@ public class CardManager : MonoBehaviour
                         // Check if the incoming card has Scurry and the replaced card is a Guardian up to Epic
                         bool shouldScurry = (
                             HasActiveAbility<ScurryReturnToHandAbility>()
-                        ) && (old.card.rarity <= FirestormIDSystem.RarityType.Epic) && (old.card.type == FirestormIDSystem.CardType.Guardian);
+                        ) && (old.card.rarity <= FirestormIDSystem.CardRarity.Epic) && (old.card.type == FirestormIDSystem.CardType.Guardian);
 
                         if (shouldScurry)
                         {
@@ -1279,7 +1279,7 @@ public class CardManager : MonoBehaviour
                 if (!GameManager.instance.HasTeamEnoughPoint(
                         teamIndex, 
                         FirestormIDSystem.CurrencyName.DZPoint, 
-                        GameManager.instance.GetModifiedDzCost(currentAbility.GetAbilityDZCost(this), teamIndex)))
+                        GameManager.instance.GetModifiedDzCost(currentAbility.GetAbilityDZCost(this, null), teamIndex)))
                 {
                     GameManager.instance.ShowGameplayMessage("Not enough DZ Points!");
 
@@ -1289,12 +1289,12 @@ public class CardManager : MonoBehaviour
                 }
             }
             // === After check, safe to activate if it doesn't need a target ===
-            if (currentAbility != null && currentAbility.CanActivate(this) && !RequiresTarget(currentAbility))
+            if (currentAbility != null && currentAbility.CanActivate(this, null) && !RequiresTarget(currentAbility))
             {
                 // The untargeted path deducts the unmodified cost, while the check above used the
                 // modified cost.
-                GameManager.instance.DeductTeamPoint(teamIndex, FirestormIDSystem.CurrencyName.DZPoint, currentAbility.GetAbilityDZCost(this));
-                currentAbility.Activate(this);
+                GameManager.instance.DeductTeamPoint(teamIndex, FirestormIDSystem.CurrencyName.DZPoint, currentAbility.GetAbilityDZCost(this, null));
+                currentAbility.Activate(this, null);
                 ApplyExhaustedAfterAction();
 
                 // Equipment work properly
@@ -1644,7 +1644,7 @@ public class CardManager : MonoBehaviour
         if (card.type != FirestormIDSystem.CardType.Guardian) return;
         // The Guardian Academy heal is 10 and only applies to Rare or lower Guardians, matching
         // the +10 max HP in GetMaxHealth.
-        if (card.rarity > FirestormIDSystem.RarityType.Rare) return; // Exclude Epic and Legend
+        if (card.rarity > FirestormIDSystem.CardRarity.Rare) return; // Exclude Epic and Legend
 
         foreach (var team in GameManager.instance.allTeams)
         {
@@ -1727,7 +1727,7 @@ public class CardManager : MonoBehaviour
             healthBonus += 10; // ✅ +10 HP if PotE is active
         }
 
-        if (card.type == FirestormIDSystem.CardType.Guardian && card.rarity <= FirestormIDSystem.RarityType.Rare && GameManager.instance.IsGuardianAcademyActive())
+        if (card.type == FirestormIDSystem.CardType.Guardian && card.rarity <= FirestormIDSystem.CardRarity.Rare && GameManager.instance.IsGuardianAcademyActive())
         {
             healthBonus += 10;
         }

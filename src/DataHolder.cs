@@ -62,6 +62,20 @@ public class LoginDataBank
         selectedLoginType = LoginType.None;
     }
 }
+
+[Serializable]
+public class DeckDataBank
+{
+    public string key;
+    public List<Deck> decks = new List<Deck>();
+}
+
+[Serializable]
+public class Deck
+{
+    public List<string> cards = new List<string>();
+    public bool active;
+}
 #endregion
 
 [Serializable]

@@ -29,8 +29,8 @@ public class GuardianAcademyBuff : CardAbilityBase
         var guardians = GameManager.instance.GetAllGuardiansOnBoard();
         foreach (var g in guardians)
         {
-            // Relies on CardClass ordering so that lower rarities compare as smaller.
-            if (g.card.type == CardType.Guardian && g.card.rarity <= CardClass.Uncommon)
+            // Relies on CardRarity ordering so that lower rarities compare as smaller.
+            if (g.card.type == CardType.Guardian && g.card.rarity <= CardRarity.Uncommon)
             {
                 // Applies hpBonus through the normal heal path; no max HP value is changed here.
                 GameManager.instance.ResolveHeal(user, g, hpBonus);

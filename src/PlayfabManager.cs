@@ -96,10 +96,63 @@ public class PlayfabManager : MonoBehaviour
             DataFactoryManager.instance.loginData.credential_1 = user;
 
             DataFactoryManager.instance.SaveLoginData();
+            GameEvents.Trigger_OnSuccessfulLogin();
         }, (PlayFabError error) =>
         {
             ev_OnLoginError?.Invoke(error.GenerateErrorReport());
         });
+    }
+
+    public void RegisterWithEmail(string user, string email, string pass)
+    {
+        // The typed user name becomes the display name, which the welcome screen shows.
+        RegisterPlayFabUserRequest request = new RegisterPlayFabUserRequest()
+        {
+            DisplayName = user,
+            Email = email,
+            Password = pass
+        };
+
+        PlayFabClientAPI.RegisterPlayFabUser(request, (RegisterPlayFabUserResult result) =>
+        {
+            ev_OnRegisterSuccess?.Invoke();
+            OnEmailLogin(email, pass);
+        }, (PlayFabError error) =>
+        {
+            ev_OnRegisterError?.Invoke(error.GenerateErrorReport());
+        });
+    }
+
+    public void LoginWithEmail(string email, string pass)
+    {
+        LoginWithEmailAddressRequest request = new LoginWithEmailAddressRequest()
+        {
+            Email = email,
+            Password = pass
+        };
+
+        PlayFabClientAPI.LoginWithEmailAddress(request, (LoginResult result) =>
+        {
+            ev_OnLoginSuccess?.Invoke();
+            OnEmailLogin(email, pass);
+        }, (PlayFabError error) =>
+        {
+            ev_OnLoginError?.Invoke(error.GenerateErrorReport());
+        });
+    }
+
+    // A registered account is signed in at once, so register and login share what follows a login.
+    void OnEmailLogin(string email, string pass)
+    {
+        loggedIn = true;
+        GetPlayfabAccountInfo();
+        LoadAllData();
+
+        DataFactoryManager.instance.loginData.selectedLoginType = LoginDataBank.LoginType.Email;
+        DataFactoryManager.instance.loginData.credential_1 = email;
+        DataFactoryManager.instance.loginData.credential_2 = pass;
+        DataFactoryManager.instance.SaveLoginData();
+        GameEvents.Trigger_OnSuccessfulLogin();
     }
 
 

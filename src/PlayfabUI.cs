@@ -158,6 +158,10 @@ public class PlayfabUI : MonoBehaviour
             OnRegisterOrLogin();
             UpdateLocalPlayerUI();
         }
+        else
+        {
+            CheckLoginStatusFromData();
+        }
 
         // Handlers are added in Start rather than OnEnable, so an object that is disabled and then
         // enabled again loses them at OnDisable and does not get them back.
@@ -286,6 +290,7 @@ public class PlayfabUI : MonoBehaviour
         backFromRegisterMenuButton.interactable = false;
 
         notificationMessage.text = "Registering new user\nplease wait";
+        PlayfabManager.instance.RegisterWithEmail(register_userNameIF.text, register_emailIF.text, register_passIF.text);
     }
 
 
@@ -320,6 +325,7 @@ public class PlayfabUI : MonoBehaviour
         loginButton.interactable = false;
         backFromLoginMenuButton.interactable = false;
         notificationMessage.text = "Logging in\nplease wait";
+        PlayfabManager.instance.LoginWithEmail(login_emailIF.text, login_passIF.text);
     }
 
     void OnRegisterOrLogin()

@@ -33,7 +33,7 @@ public class SadHoshi_DoomedLink : CardAbilityBase
                         c.boardPos == BoardSlotType.Board &&
                         !c.HasEffectiveStealth() &&
                         user.IsTargetInRange(c.currentSlot.lane) &&
-                        c.card.rarity <= CardClass.Rare)
+                        c.card.rarity <= CardRarity.Rare)
             .ToList();
 
         if (validTargets.Count == 0)

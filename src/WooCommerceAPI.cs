@@ -88,6 +88,7 @@ public class WooCommerceAPI : MonoBehaviour
             loggedIn = true;
             errorMessage = "";
             Debug.Log($"Login Successful: {request.downloadHandler.text}");
+            GameEvents.Trigger_OnSuccessfulLogin();
         }
         else
         {
@@ -158,6 +159,7 @@ public class WooCommerceAPI : MonoBehaviour
             errorMessage = "";
 
             Debug.Log($"Account Created: {request.downloadHandler.text}");
+            GameEvents.Trigger_OnSuccessfulLogin();
         }
         else
         {
@@ -192,6 +194,7 @@ public class WooCommerceAPI : MonoBehaviour
         yield return new WaitForSeconds(1f);
 
         Debug.Log($"Dummy Login Complete - Email: {email}");
+        GameEvents.Trigger_OnSuccessfulLogin();
 
         loginRegisterProcessing = false;
     }
