@@ -129,6 +129,8 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
+            Engine.Hierarchy(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
         public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public bool CompareTag(string t) => tag == t;
 
@@ -146,6 +148,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public bool CompareTag(string t) => gameObject.tag == t;
     }
@@ -491,7 +494,7 @@ namespace UnityEngine
             SendMessage(b, "OnDisable");
         }
 
-        static IEnumerable<GameObject> Hierarchy(GameObject root)
+        internal static IEnumerable<GameObject> Hierarchy(GameObject root)
         {
             yield return root;
             foreach (Transform child in root.transform.children.ToList())

@@ -1,0 +1,287 @@
+// Stand-in for PUN 2's PhotonNetwork: the client API. Requests go to the stand-in game server (stubs/Server) at the
+// setting PHOTON_SERVER (host:port, default 127.0.0.1:5055); what it sends back is handled on the frame loop (Dispatch.cs).
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using ExitGames.Client.Photon;
+using Photon.Realtime;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+
+namespace Photon.Pun
+{
+    public static partial class PhotonNetwork
+    {
+        // View IDs of Instantiate: actor number * MaxViewIds + n; scene views use 1..MaxViewIds-1
+        public const int MaxViewIds = 1000;
+
+        static readonly ConcurrentQueue<(Connection, JsonObject)> inbox = new ConcurrentQueue<(Connection, JsonObject)>();
+        static readonly Stopwatch clock = Stopwatch.StartNew();
+        static long clockOffset;
+        static Connection conn;
+        static bool creatingRoom, lobbyBeforeJoin;
+        static int lastViewNumber;
+
+        static PhotonNetwork()
+        {
+            Hook();
+        }
+
+        // Engine.Reset clears PreUpdate, so connecting and new views subscribe again
+        internal static void Hook()
+        {
+            Engine.PreUpdate -= Dispatch;
+            Engine.PreUpdate += Dispatch;
+        }
+
+        public static string GameVersion { get; set; } = "";
+        public static AuthenticationValues AuthValues { get; set; }
+        public static bool AutomaticallySyncScene { get; set; }
+        public static bool IsMessageQueueRunning { get; set; } = true;
+        public static int SerializationRate { get; set; } = 10;
+        public static LoadBalancingClient NetworkingClient { get; } = new LoadBalancingClient();
+        public static Player LocalPlayer { get; } = new Player(-1, "", null, true);
+        public static ClientState NetworkClientState { get; private set; } = ClientState.PeerCreated;
+        public static Room CurrentRoom { get; private set; }
+        public static string CloudRegion { get; private set; }
+
+        public static string NickName
+        {
+            get { return LocalPlayer.NickName; }
+            set { LocalPlayer.NickName = value; }
+        }
+
+        public static bool IsConnected => conn != null && NetworkClientState != ClientState.ConnectingToMasterServer;
+        public static bool IsConnectedAndReady => NetworkClientState == ClientState.ConnectedToMasterServer ||
+            NetworkClientState == ClientState.JoinedLobby || NetworkClientState == ClientState.Joined;
+        public static bool InLobby => NetworkClientState == ClientState.JoinedLobby;
+        public static bool InRoom => NetworkClientState == ClientState.Joined;
+        public static bool IsMasterClient => CurrentRoom != null && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber;
+        public static Player MasterClient => CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId);
+        public static Player[] PlayerList =>
+            CurrentRoom == null ? new Player[0] : CurrentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray();
+        public static Player[] PlayerListOthers => PlayerList.Where(p => !p.IsLocal).ToArray();
+
+        // The server's clock in seconds, the same on every client
+        public static double Time => (clock.ElapsedMilliseconds + Interlocked.Read(ref clockOffset)) / 1000.0;
+
+        internal static void SyncClock(long serverTime, long sentAt)
+        {
+            long now = clock.ElapsedMilliseconds;
+            Interlocked.Exchange(ref clockOffset, serverTime + (now - sentAt) / 2 - now);
+        }
+
+        public static bool ConnectUsingSettings()
+        {
+            if (conn != null)
+            {
+                Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while disconnected. Current state: " + NetworkClientState);
+                return false;
+            }
+            Hook();
+            string address = Environment.GetEnvironmentVariable("PHOTON_SERVER");
+            NetworkClientState = ClientState.ConnectingToMasterServer;
+            JsonObject hello = new JsonObject
+            {
+                ["op"] = "hello", ["nick"] = NickName, ["uid"] = AuthValues?.UserId, ["ver"] = GameVersion,
+                ["props"] = Wire.EncodeProps(LocalPlayer.CustomProperties), ["t0"] = clock.ElapsedMilliseconds
+            };
+            conn = new Connection(string.IsNullOrEmpty(address) ? "127.0.0.1:5055" : address, hello, inbox);
+            return true;
+        }
+
+        public static void Disconnect()
+        {
+            if (conn == null) return;
+            NetworkClientState = ClientState.Disconnecting;
+            conn.Close("DisconnectByClientLogic");
+        }
+
+        public static bool JoinLobby()
+        {
+            if (NetworkClientState != ClientState.ConnectedToMasterServer)
+            {
+                Debug.LogWarning("JoinLobby() failed. Can only join a lobby when connected to the Master Server. Current state: " + NetworkClientState);
+                return false;
+            }
+            NetworkClientState = ClientState.JoiningLobby;
+            return Send(new JsonObject { ["op"] = "lobby" });
+        }
+
+        public static bool JoinLobby(TypedLobby typedLobby) => JoinLobby();
+
+        public static bool LeaveLobby()
+        {
+            return InLobby && Send(new JsonObject { ["op"] = "unlobby" });
+        }
+
+        public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null)
+        {
+            RoomOptions o = roomOptions ?? new RoomOptions();
+            creatingRoom = true;
+            return Matchmaking("CreateRoom", new JsonObject
+            {
+                ["op"] = "create", ["name"] = roomName, ["max"] = o.MaxPlayers, ["open"] = o.IsOpen, ["visible"] = o.IsVisible,
+                ["publishUserId"] = o.PublishUserId, ["props"] = Wire.EncodeProps(o.CustomRoomProperties ?? new Hashtable()),
+                ["lobbyKeys"] = new JsonArray((o.CustomRoomPropertiesForLobby ?? new string[0]).Select(k => (JsonNode)k).ToArray())
+            });
+        }
+
+        public static bool JoinRoom(string roomName)
+        {
+            creatingRoom = false;
+            return Matchmaking("JoinRoom", new JsonObject { ["op"] = "join", ["name"] = roomName });
+        }
+
+        public static bool JoinRandomRoom() => JoinRandomRoom(null, 0);
+
+        public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, int expectedMaxPlayers)
+        {
+            creatingRoom = false;
+            JsonObject m = new JsonObject { ["op"] = "random", ["max"] = expectedMaxPlayers };
+            if (expectedCustomRoomProperties != null) m["props"] = Wire.EncodeProps(expectedCustomRoomProperties);
+            return Matchmaking("JoinRandomRoom", m);
+        }
+
+        static bool Matchmaking(string what, JsonObject request)
+        {
+            if (NetworkClientState != ClientState.ConnectedToMasterServer && NetworkClientState != ClientState.JoinedLobby)
+            {
+                Debug.LogWarning(what + "() failed. Client is not on the Master Server or not yet ready to call operations. Current state: " + NetworkClientState);
+                return false;
+            }
+            lobbyBeforeJoin = InLobby;
+            NetworkClientState = ClientState.Joining;
+            return Send(request);
+        }
+
+        // becomeInactive keeps a slot for rejoining in PUN; rooms here keep no inactive players
+        public static bool LeaveRoom(bool becomeInactive = true)
+        {
+            if (!InRoom)
+            {
+                Debug.LogWarning("PhotonNetwork.LeaveRoom() failed. Not in a room. Current state: " + NetworkClientState);
+                return false;
+            }
+            NetworkClientState = ClientState.Leaving;
+            return Send(new JsonObject { ["op"] = "leave" });
+        }
+
+        // With AutomaticallySyncScene the master's level is loaded by everyone in the room, later joiners too
+        public static void LoadLevel(int levelNumber)
+        {
+            if (AutomaticallySyncScene && IsMasterClient) Send(new JsonObject { ["op"] = "level", ["level"] = levelNumber });
+            LoadScene(levelNumber);
+        }
+
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        {
+            if (!InRoom)
+            {
+                Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current state: " + NetworkClientState);
+                return null;
+            }
+            GameObject prefab = Resources.Load<GameObject>(prefabName);
+            if (prefab == null)
+            {
+                Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder.");
+                return null;
+            }
+            JsonArray ids = new JsonArray();
+            foreach (PhotonView v in prefab.GetComponentsInChildren<PhotonView>(true)) ids.Add(LocalPlayer.ActorNumber * MaxViewIds + ++lastViewNumber);
+            JsonObject m = new JsonObject
+            {
+                ["op"] = "inst", ["prefab"] = prefabName, ["pos"] = Wire.Encode(position), ["rot"] = Wire.Encode(rotation),
+                ["ids"] = ids, ["data"] = Wire.Encode(data), ["to"] = "others", ["buf"] = true
+            };
+            Send(m);
+            return Spawn(m, LocalPlayer.ActorNumber);
+        }
+
+        public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
+        {
+            if (!InRoom || eventCode >= 200)
+            {
+                Debug.LogWarning("RaiseEvent(" + eventCode + ") failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
+                return false;
+            }
+            RaiseEventOptions o = raiseEventOptions ?? RaiseEventOptions.Default;
+            JsonObject m = new JsonObject
+            {
+                ["op"] = "ev", ["code"] = eventCode, ["data"] = Wire.Encode(eventContent),
+                ["to"] = o.Receivers == ReceiverGroup.All ? "all" : o.Receivers == ReceiverGroup.MasterClient ? "master" : "others",
+                ["buf"] = o.CachingOption != EventCaching.DoNotCache, ["global"] = o.CachingOption == EventCaching.AddToRoomCacheGlobal
+            };
+            if (o.TargetActors != null) m["targets"] = new JsonArray(o.TargetActors.Select(a => (JsonNode)a).ToArray());
+            return Send(m);
+        }
+
+        public static void AddCallbackTarget(object target)
+        {
+            if (!targets.Contains(target)) targets.Add(target);
+        }
+
+        public static void RemoveCallbackTarget(object target)
+        {
+            targets.Remove(target);
+        }
+
+        internal static void SendRpc(PhotonView view, string name, RpcTarget target, Player player, object[] args)
+        {
+            if (!InRoom)
+            {
+                Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + name + "\" gets executed locally only, if at all.");
+                return;
+            }
+            bool viaServer = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
+            bool local = player != null ? player.IsLocal
+                : target == RpcTarget.All || target == RpcTarget.AllBuffered || (target == RpcTarget.MasterClient && IsMasterClient);
+            JsonObject m = new JsonObject
+            {
+                ["op"] = "rpc", ["view"] = view.ViewID, ["name"] = name, ["args"] = Wire.Encode(args ?? new object[0]),
+                ["to"] = viaServer ? "all" : target == RpcTarget.MasterClient ? "master" : "others",
+                ["buf"] = target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer
+            };
+            if (player != null) m["targets"] = new JsonArray(player.ActorNumber);
+            // Sent first, so that RPCs the local call sends arrive after this one
+            if (player != null ? !player.IsLocal : !(target == RpcTarget.MasterClient && IsMasterClient)) Send(m);
+            if (local) Invoke(view, name, args ?? new object[0], LocalPlayer, Time);
+        }
+
+        internal static void SendNickName(string nick)
+        {
+            if (conn != null) Send(new JsonObject { ["op"] = "nick", ["nick"] = nick });
+        }
+
+        internal static void SendRoomState(string key, JsonNode value)
+        {
+            if (InRoom) Send(new JsonObject { ["op"] = "roomState", [key] = value });
+        }
+
+        internal static bool SetRoomProperties(Hashtable props)
+        {
+            return InRoom && Send(new JsonObject { ["op"] = "roomProps", ["props"] = Wire.EncodeProps(props) });
+        }
+
+        // Outside a room the local player's properties change at once and go with the next join
+        internal static bool SetPlayerProperties(Player player, Hashtable props)
+        {
+            if (InRoom) return Send(new JsonObject { ["op"] = "playerProps", ["actor"] = player.ActorNumber, ["props"] = Wire.EncodeProps(props) });
+            if (!player.IsLocal) return false;
+            Wire.MergeProps(player.CustomProperties, Wire.EncodeProps(props));
+            if (conn != null) Send(new JsonObject { ["op"] = "props", ["props"] = Wire.EncodeProps(props) });
+            return true;
+        }
+
+        static bool Send(JsonObject m)
+        {
+            if (conn == null) return false;
+            conn.Send(m);
+            return true;
+        }
+    }
+}
