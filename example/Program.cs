@@ -39,7 +39,8 @@ public static class Program
         while (!Engine.Quit)
         {
             Commands.Tick();
-            while (!Engine.Quit && lines.TryTake(out string line)) Commands.Run(line, Console.Out);
+            // One command a frame, so a click's effects are seen by the next command.
+            if (lines.TryTake(out string line)) Commands.Run(line, Console.Out);
         }
         Console.Out.Flush();
         // Network threads of the stand-ins must not keep the process alive.

@@ -126,11 +126,8 @@ public static partial class Scenes
         });
         Manager<MessengerControl>("MessengerControl", m => m.multiplayer = true);
         Manager<GameEvents>("GameEvents");
-        // The editor imports the cards before a build; here the boot does it once per process.
-        Manager<CardCreateManager>("CardCreateManager", c =>
-        {
-            if (Resources.LoadAll<CardID>("Cards").Length == 0) c.ImportCards();
-        });
+        // The editor imports the cards before a build; here the boot does.
+        Manager<CardCreateManager>("CardCreateManager", c => c.ImportCards());
         Manager<InitialSceneManager>("InitialSceneManager");
     }
     #endregion

@@ -80,13 +80,13 @@ public class CardImportTests
     // Special abilities used by dragging onto a target; the others act when their button is pressed.
     static readonly string[] targeted = { "AddStatusToEnemyAbility", "CastSneezeAbility", "GrantFuryOnHeadsAbility", "HealAllyGuardianAbility", "HealTargetAbility" };
 
-    // A legal deck: 14 Guardians, at most 5 cards of one type and rarity, 2 copies of a Common or
-    // Uncommon card, 1 of a Rare or higher.
+    // A legal deck: 14 Guardians; of one type at most 5 Common, 4 Uncommon, 3 Rare, 1 Epic and 1
+    // Legend card; 2 copies of a Common card, 1 of any other.
     public static readonly string[] Deck =
     {
         "Thrust_Knight", "Thrust_Knight", "Cheese_Collector", "Shield_Bearer", "Squire",
-        "Call_to_Arms", "Lurker", "Steadfast", "High_Beam", "Loose_Formation",
-        "Shieldmaster_Turt", "Baolan_Sentinel", "Who", "Apex_Predator",
+        "Call_to_Arms", "Lurker", "Steadfast", "High_Beam",
+        "Shieldmaster_Turt", "Baolan_Sentinel", "Who", "Apex_Predator", "Emperor",
         "Iron_Sword", "Iron_Sword", "Wooden_Shield", "Holy_Magic_Rune",
         "Read_the_Manual", "Read_the_Manual", "Crab_Juice", "SP_Token",
         "Salt_Mines", "Hot_Springs", "Guardian_Academy",
@@ -95,7 +95,19 @@ public class CardImportTests
     static CardID[] ImportCards()
     {
         Engine.Reset();
-        new GameObject("CardCreateManager").AddComponent<CardCreateManager>().ImportCards();
+        // The import logs an error for a class or field name it cannot find.
+        StringWriter log = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            new GameObject("CardCreateManager").AddComponent<CardCreateManager>().ImportCards();
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.DoesNotContain("Error:", log.ToString());
         return Resources.LoadAll<CardID>("Cards");
     }
 
@@ -188,6 +200,7 @@ public class CardImportTests
         builder.addToDeckButton = Ui<Button>();
         builder.removeFromDeckButton = Ui<Button>();
         builder.cardMainImageViewer = Ui<Image>();
+        // The class's default limits for every rarity; the deck also fits the host's tighter ones.
         foreach (CardRarity r in Enum.GetValues<CardRarity>())
             builder.rarityCardLimits.Add(new DeckBuildingManager.RarityCardLimit { rarity = r });
         go.SetActive(true);

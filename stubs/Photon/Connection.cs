@@ -78,14 +78,13 @@ namespace Photon.Pun
         }
     }
 
-    // The types Photon can send, each tagged with a code: {"i":5}, arrays {"a":"i","v":[...]}, Hashtable {"t":[[k,v],...]}
+    // The types sent here, each tagged with a code: {"i":5}, {"s":"x"}, arrays {"a":"i","v":[...]}
     internal static class Wire
     {
         static readonly (string code, Type type)[] types =
         {
-            ("b", typeof(bool)), ("i", typeof(int)), ("f", typeof(float)), ("d", typeof(double)), ("l", typeof(long)),
-            ("y", typeof(byte)), ("h", typeof(short)), ("s", typeof(string)), ("o", typeof(object)),
-            ("t", typeof(Hashtable)), ("v", typeof(Vector3)), ("q", typeof(Quaternion))
+            ("b", typeof(bool)), ("i", typeof(int)), ("f", typeof(float)), ("d", typeof(double)), ("s", typeof(string)),
+            ("o", typeof(object)), ("v", typeof(Vector3)), ("q", typeof(Quaternion))
         };
 
         static string CodeOf(Type t)
@@ -106,13 +105,9 @@ namespace Photon.Pun
                 case int x: return Tag("i", x);
                 case float x: return Tag("f", x);
                 case double x: return Tag("d", x);
-                case long x: return Tag("l", x);
-                case byte x: return Tag("y", x);
-                case short x: return Tag("h", x);
                 case string x: return Tag("s", x);
                 case Vector3 v: return Tag("v", new JsonArray(v.x, v.y, v.z));
                 case Quaternion q: return Tag("q", new JsonArray(q.x, q.y, q.z, q.w));
-                case Hashtable h: return Tag("t", new JsonArray(h.Select(p => (JsonNode)new JsonArray(Encode(p.Key), Encode(p.Value))).ToArray()));
                 case Array a:
                     return new JsonObject { ["a"] = CodeOf(a.GetType().GetElementType()), ["v"] = new JsonArray(a.Cast<object>().Select(Encode).ToArray()) };
             }
@@ -131,16 +126,9 @@ namespace Photon.Pun
                 case "i": return (int)v;
                 case "f": return (float)v;
                 case "d": return (double)v;
-                case "l": return (long)v;
-                case "y": return (byte)v;
-                case "h": return (short)v;
                 case "s": return (string)v;
                 case "v": return new Vector3((float)v[0], (float)v[1], (float)v[2]);
                 case "q": return new Quaternion((float)v[0], (float)v[1], (float)v[2], (float)v[3]);
-                case "t":
-                    Hashtable h = new Hashtable();
-                    foreach (JsonNode e in v.AsArray()) h[Decode(e[0])] = Decode(e[1]);
-                    return h;
             }
             JsonArray items = o["v"].AsArray();
             Array arr = Array.CreateInstance(types.First(t => t.code == (string)v).type, items.Count);
@@ -156,17 +144,14 @@ namespace Photon.Pun
             return o;
         }
 
-        // Merges changed properties into a Hashtable (a null value removes the key) and returns the changes
-        public static Hashtable MergeProps(Hashtable target, JsonNode changes)
+        // Merges changed properties into a Hashtable; a null value removes the key
+        public static void MergeProps(Hashtable target, JsonNode changes)
         {
-            Hashtable changed = new Hashtable();
             foreach (var p in changes.AsObject())
             {
-                changed[p.Key] = Decode(p.Value);
                 if (p.Value == null) target.Remove(p.Key);
-                else target[p.Key] = changed[p.Key];
+                else target[p.Key] = Decode(p.Value);
             }
-            return changed;
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for PUN 2's message dispatch (PhotonHandler): on the main thread, from Engine.PreUpdate, the server's messages
 // are handled in the order sent: callbacks, RPCs, Instantiates, view updates and events; and the owner's views are sent.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -10,7 +9,6 @@ using ExitGames.Client.Photon;
 using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Photon.Pun
 {
@@ -22,6 +20,8 @@ namespace Photon.Pun
         static readonly List<JsonObject> pending = new List<JsonObject>();
         static int skipFrames;
         static long lastSerialize;
+        // Owners write their observed views this many times a second
+        const int SerializationRate = 10;
 
         static void Dispatch()
         {
@@ -31,9 +31,8 @@ namespace Photon.Pun
                 skipFrames--;
                 return;
             }
-            if (!IsMessageQueueRunning) return;
             DeliverPending();
-            while (skipFrames == 0 && IsMessageQueueRunning && inbox.TryDequeue(out (Connection from, JsonObject m) item))
+            while (skipFrames == 0 && inbox.TryDequeue(out (Connection from, JsonObject m) item))
                 if (item.from == conn) Guard(() => Handle(item.m));
             if (skipFrames == 0 && InRoom && CurrentRoom.PlayerCount > 1) SerializeViews();
         }
@@ -70,26 +69,21 @@ namespace Photon.Pun
                     AuthValues = AuthValues ?? new AuthenticationValues();
                     AuthValues.UserId = LocalPlayer.UserId = (string)m["uid"];
                     CloudRegion = conn.Address;
-                    NetworkClientState = ClientState.ConnectedToMasterServer;
-                    Call(t => t.OnConnected());
+                    state = State.OnMaster;
                     Call(t => t.OnConnectedToMaster());
                     break;
                 case "closed":
                     conn = null;
                     bool wasInRoom = CurrentRoom != null;
                     ClearRoom();
-                    NetworkClientState = ClientState.Disconnected;
+                    state = State.Disconnected;
                     if (wasInRoom) Call(t => t.OnLeftRoom());
                     DisconnectCause cause = Enum.Parse<DisconnectCause>((string)m["cause"]);
                     Call(t => t.OnDisconnected(cause));
                     break;
                 case "lobby":
-                    NetworkClientState = ClientState.JoinedLobby;
+                    state = State.InLobby;
                     Call(t => t.OnJoinedLobby());
-                    break;
-                case "unlobby":
-                    NetworkClientState = ClientState.ConnectedToMasterServer;
-                    Call(t => t.OnLeftLobby());
                     break;
                 case "rooms":
                     List<RoomInfo> list = m["list"].AsArray().Select(r => ReadRoom(new RoomInfo(), r)).ToList();
@@ -99,7 +93,7 @@ namespace Photon.Pun
                     Joined(m);
                     break;
                 case "failed":
-                    NetworkClientState = lobbyBeforeJoin ? ClientState.JoinedLobby : ClientState.ConnectedToMasterServer;
+                    state = lobbyBeforeJoin ? State.InLobby : State.OnMaster;
                     short code = (short)(int)m["code"];
                     string message = (string)m["msg"];
                     string kind = (string)m["kind"];
@@ -110,7 +104,7 @@ namespace Photon.Pun
                 case "left":
                     // As PUN: back on the master server after leaving, so OnConnectedToMaster comes again
                     ClearRoom();
-                    NetworkClientState = ClientState.ConnectedToMasterServer;
+                    state = State.OnMaster;
                     Call(t => t.OnLeftRoom());
                     Call(t => t.OnConnectedToMaster());
                     break;
@@ -142,19 +136,11 @@ namespace Photon.Pun
                     if (switched) Call(t => t.OnMasterClientSwitched(MasterClient));
                     break;
                 case "roomProps":
-                    Hashtable roomChanges = Wire.MergeProps(room.CustomProperties, m["props"]);
-                    Call(t => t.OnRoomPropertiesUpdate(roomChanges));
+                    Wire.MergeProps(room.CustomProperties, m["props"]);
                     break;
                 case "roomState":
                     room.isOpen = (bool)m["open"];
                     room.isVisible = (bool)m["visible"];
-                    room.maxPlayers = (int)m["max"];
-                    break;
-                case "playerProps":
-                    Player target = room.GetPlayer((int)m["actor"]);
-                    if (target == null) break;
-                    Hashtable playerChanges = Wire.MergeProps(target.CustomProperties, m["props"]);
-                    Call(t => t.OnPlayerPropertiesUpdate(target, playerChanges));
                     break;
                 case "nick":
                     room.GetPlayer((int)m["actor"])?.SetNick((string)m["nick"]);
@@ -193,7 +179,6 @@ namespace Photon.Pun
             JsonNode r = m["room"];
             Room room = ReadRoom(new Room(), r);
             room.MasterClientId = (int)r["master"];
-            room.PropertiesListedInLobby = r["lobbyKeys"].AsArray().Select(k => (string)k).ToArray();
             LocalPlayer.ActorNumber = (int)m["actor"];
             foreach (JsonNode p in m["players"].AsArray())
             {
@@ -201,10 +186,9 @@ namespace Photon.Pun
                 room.Players[player.ActorNumber] = player;
             }
             CurrentRoom = room;
-            NetworkClientState = ClientState.Joined;
+            state = State.InRoom;
             lastViewNumber = 0;
             pending.Clear();
-            if (creatingRoom) Call(t => t.OnCreatedRoom());
             Call(t => t.OnJoinedRoom());
             int level = (int)r["level"];
             if (AutomaticallySyncScene && level >= 0 && level != SceneManager.GetActiveScene().buildIndex) LoadScene(level);
@@ -231,12 +215,7 @@ namespace Photon.Pun
             return info;
         }
 
-        static Player ReadPlayer(JsonNode p)
-        {
-            Player player = new Player((int)p["actor"], (string)p["nick"], (string)p["uid"], false);
-            Wire.MergeProps(player.CustomProperties, p["props"]);
-            return player;
-        }
+        static Player ReadPlayer(JsonNode p) => new Player((int)p["actor"], (string)p["nick"], (string)p["uid"], false);
 
         internal static void RegisterView(PhotonView view, int oldId, int newId)
         {
@@ -252,8 +231,12 @@ namespace Photon.Pun
 
         static void DestroyInstantiated(Func<PhotonView, bool> which)
         {
-            foreach (GameObject go in views.Values.Where(v => v != null && v.instantiated && which(v)).Select(v => v.gameObject).Distinct().ToList())
-                UnityEngine.Object.Destroy(go);
+            foreach (PhotonView v in views.Values.Where(v => v != null && v.instantiated && which(v)).ToList())
+            {
+                // Unlisted at once: a new copy with the same ID may come before the end-of-frame destroy
+                views.Remove(v.ViewID);
+                UnityEngine.Object.Destroy(v.gameObject);
+            }
         }
 
         static GameObject Spawn(JsonObject m, int owner)
@@ -275,7 +258,6 @@ namespace Photon.Pun
             {
                 found[i].OwnerActorNr = owner;
                 found[i].instantiated = true;
-                found[i].InstantiationData = (object[])Wire.Decode(m["data"]);
                 found[i].ViewID = (int)ids[i];
             }
             go.SetActive(active);
@@ -296,26 +278,20 @@ namespace Photon.Pun
 
         static void ExecuteRpc(PhotonView view, JsonObject m)
         {
-            Invoke(view, (string)m["name"], (object[])Wire.Decode(m["args"]), CurrentRoom?.GetPlayer((int)m["from"]), (long)m["ts"] / 1000.0);
+            Invoke(view, (string)m["name"], (object[])Wire.Decode(m["args"]));
         }
 
-        // Calls the [PunRPC] methods of that name (private ones too) on the view's object, with a PhotonMessageInfo if they take one
-        static void Invoke(PhotonView view, string name, object[] args, Player sender, double sentTime)
+        // Calls the [PunRPC] methods of that name (private ones too) on the view's object
+        static void Invoke(PhotonView view, string name, object[] args)
         {
             bool found = false;
             foreach (MonoBehaviour mb in view.GetComponents<MonoBehaviour>())
                 foreach (MethodInfo mi in mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     if (mi.Name != name || !mi.IsDefined(typeof(PunRPC), true)) continue;
-                    ParameterInfo[] ps = mi.GetParameters();
-                    object[] call = ps.Length == args.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo)
-                        ? args.Append(new PhotonMessageInfo(sender, sentTime, view)).ToArray() : args;
-                    if (ps.Length != call.Length) continue;
+                    if (mi.GetParameters().Length != args.Length) continue;
                     found = true;
-                    Guard(() =>
-                    {
-                        if (mi.Invoke(mb, call) is IEnumerator routine) mb.StartCoroutine(routine);
-                    });
+                    Guard(() => mi.Invoke(mb, args));
                 }
             if (!found) Debug.LogError($"PhotonView with ID {view.ViewID} has no [PunRPC] method \"{name}\" taking {args.Length} argument(s).");
         }

@@ -13,13 +13,10 @@ namespace ExitGames.Client.Photon
         }
     }
 
+    // Every message goes over TCP here, so all are reliable and in order
     public struct SendOptions
     {
-        public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
-
-        // Every message goes over TCP here, so both are delivered in order
-        public bool Reliability;
+        public static readonly SendOptions SendReliable = new SendOptions();
     }
 
     public class EventData

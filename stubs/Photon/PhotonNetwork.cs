@@ -2,7 +2,6 @@
 // setting PHOTON_SERVER (host:port, default 127.0.0.1:5055); what it sends back is handled on the frame loop (Dispatch.cs).
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -23,8 +22,11 @@ namespace Photon.Pun
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static long clockOffset;
         static Connection conn;
-        static bool creatingRoom, lobbyBeforeJoin;
+        static bool lobbyBeforeJoin;
         static int lastViewNumber;
+
+        enum State { Disconnected, Connecting, OnMaster, JoiningLobby, InLobby, Joining, InRoom, Leaving, Disconnecting }
+        static State state;
 
         static PhotonNetwork()
         {
@@ -38,14 +40,10 @@ namespace Photon.Pun
             Engine.PreUpdate += Dispatch;
         }
 
-        public static string GameVersion { get; set; } = "";
         public static AuthenticationValues AuthValues { get; set; }
         public static bool AutomaticallySyncScene { get; set; }
-        public static bool IsMessageQueueRunning { get; set; } = true;
-        public static int SerializationRate { get; set; } = 10;
         public static LoadBalancingClient NetworkingClient { get; } = new LoadBalancingClient();
         public static Player LocalPlayer { get; } = new Player(-1, "", null, true);
-        public static ClientState NetworkClientState { get; private set; } = ClientState.PeerCreated;
         public static Room CurrentRoom { get; private set; }
         public static string CloudRegion { get; private set; }
 
@@ -55,11 +53,10 @@ namespace Photon.Pun
             set { LocalPlayer.NickName = value; }
         }
 
-        public static bool IsConnected => conn != null && NetworkClientState != ClientState.ConnectingToMasterServer;
-        public static bool IsConnectedAndReady => NetworkClientState == ClientState.ConnectedToMasterServer ||
-            NetworkClientState == ClientState.JoinedLobby || NetworkClientState == ClientState.Joined;
-        public static bool InLobby => NetworkClientState == ClientState.JoinedLobby;
-        public static bool InRoom => NetworkClientState == ClientState.Joined;
+        public static bool IsConnected => conn != null && state != State.Connecting;
+        public static bool IsConnectedAndReady => state == State.OnMaster || state == State.InLobby || state == State.InRoom;
+        public static bool InLobby => state == State.InLobby;
+        public static bool InRoom => state == State.InRoom;
         public static bool IsMasterClient => CurrentRoom != null && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber;
         public static Player MasterClient => CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId);
         public static Player[] PlayerList =>
@@ -79,17 +76,13 @@ namespace Photon.Pun
         {
             if (conn != null)
             {
-                Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while disconnected. Current state: " + NetworkClientState);
+                Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while disconnected. Current state: " + state);
                 return false;
             }
             Hook();
             string address = Environment.GetEnvironmentVariable("PHOTON_SERVER");
-            NetworkClientState = ClientState.ConnectingToMasterServer;
-            JsonObject hello = new JsonObject
-            {
-                ["op"] = "hello", ["nick"] = NickName, ["uid"] = AuthValues?.UserId, ["ver"] = GameVersion,
-                ["props"] = Wire.EncodeProps(LocalPlayer.CustomProperties), ["t0"] = clock.ElapsedMilliseconds
-            };
+            state = State.Connecting;
+            JsonObject hello = new JsonObject { ["op"] = "hello", ["nick"] = NickName, ["uid"] = AuthValues?.UserId, ["t0"] = clock.ElapsedMilliseconds };
             conn = new Connection(string.IsNullOrEmpty(address) ? "127.0.0.1:5055" : address, hello, inbox);
             return true;
         }
@@ -97,32 +90,24 @@ namespace Photon.Pun
         public static void Disconnect()
         {
             if (conn == null) return;
-            NetworkClientState = ClientState.Disconnecting;
+            state = State.Disconnecting;
             conn.Close("DisconnectByClientLogic");
         }
 
         public static bool JoinLobby()
         {
-            if (NetworkClientState != ClientState.ConnectedToMasterServer)
+            if (state != State.OnMaster)
             {
-                Debug.LogWarning("JoinLobby() failed. Can only join a lobby when connected to the Master Server. Current state: " + NetworkClientState);
+                Debug.LogWarning("JoinLobby() failed. Can only join a lobby when connected to the Master Server. Current state: " + state);
                 return false;
             }
-            NetworkClientState = ClientState.JoiningLobby;
+            state = State.JoiningLobby;
             return Send(new JsonObject { ["op"] = "lobby" });
         }
 
-        public static bool JoinLobby(TypedLobby typedLobby) => JoinLobby();
-
-        public static bool LeaveLobby()
-        {
-            return InLobby && Send(new JsonObject { ["op"] = "unlobby" });
-        }
-
-        public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null)
+        public static bool CreateRoom(string roomName, RoomOptions roomOptions = null)
         {
             RoomOptions o = roomOptions ?? new RoomOptions();
-            creatingRoom = true;
             return Matchmaking("CreateRoom", new JsonObject
             {
                 ["op"] = "create", ["name"] = roomName, ["max"] = o.MaxPlayers, ["open"] = o.IsOpen, ["visible"] = o.IsVisible,
@@ -131,31 +116,20 @@ namespace Photon.Pun
             });
         }
 
-        public static bool JoinRoom(string roomName)
-        {
-            creatingRoom = false;
-            return Matchmaking("JoinRoom", new JsonObject { ["op"] = "join", ["name"] = roomName });
-        }
+        public static bool JoinRoom(string roomName) => Matchmaking("JoinRoom", new JsonObject { ["op"] = "join", ["name"] = roomName });
 
-        public static bool JoinRandomRoom() => JoinRandomRoom(null, 0);
-
-        public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, int expectedMaxPlayers)
-        {
-            creatingRoom = false;
-            JsonObject m = new JsonObject { ["op"] = "random", ["max"] = expectedMaxPlayers };
-            if (expectedCustomRoomProperties != null) m["props"] = Wire.EncodeProps(expectedCustomRoomProperties);
-            return Matchmaking("JoinRandomRoom", m);
-        }
+        // Joins the oldest visible open room with a free place, or fails (OnJoinRandomFailed)
+        public static bool JoinRandomRoom() => Matchmaking("JoinRandomRoom", new JsonObject { ["op"] = "random" });
 
         static bool Matchmaking(string what, JsonObject request)
         {
-            if (NetworkClientState != ClientState.ConnectedToMasterServer && NetworkClientState != ClientState.JoinedLobby)
+            if (state != State.OnMaster && state != State.InLobby)
             {
-                Debug.LogWarning(what + "() failed. Client is not on the Master Server or not yet ready to call operations. Current state: " + NetworkClientState);
+                Debug.LogWarning(what + "() failed. Client is not on the Master Server or not yet ready to call operations. Current state: " + state);
                 return false;
             }
             lobbyBeforeJoin = InLobby;
-            NetworkClientState = ClientState.Joining;
+            state = State.Joining;
             return Send(request);
         }
 
@@ -164,10 +138,10 @@ namespace Photon.Pun
         {
             if (!InRoom)
             {
-                Debug.LogWarning("PhotonNetwork.LeaveRoom() failed. Not in a room. Current state: " + NetworkClientState);
+                Debug.LogWarning("PhotonNetwork.LeaveRoom() failed. Not in a room. Current state: " + state);
                 return false;
             }
-            NetworkClientState = ClientState.Leaving;
+            state = State.Leaving;
             return Send(new JsonObject { ["op"] = "leave" });
         }
 
@@ -178,11 +152,11 @@ namespace Photon.Pun
             LoadScene(levelNumber);
         }
 
-        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation)
         {
             if (!InRoom)
             {
-                Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current state: " + NetworkClientState);
+                Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current state: " + state);
                 return null;
             }
             GameObject prefab = Resources.Load<GameObject>(prefabName);
@@ -196,7 +170,7 @@ namespace Photon.Pun
             JsonObject m = new JsonObject
             {
                 ["op"] = "inst", ["prefab"] = prefabName, ["pos"] = Wire.Encode(position), ["rot"] = Wire.Encode(rotation),
-                ["ids"] = ids, ["data"] = Wire.Encode(data), ["to"] = "others", ["buf"] = true
+                ["ids"] = ids, ["to"] = "others", ["buf"] = true
             };
             Send(m);
             return Spawn(m, LocalPlayer.ActorNumber);
@@ -213,8 +187,7 @@ namespace Photon.Pun
             JsonObject m = new JsonObject
             {
                 ["op"] = "ev", ["code"] = eventCode, ["data"] = Wire.Encode(eventContent),
-                ["to"] = o.Receivers == ReceiverGroup.All ? "all" : o.Receivers == ReceiverGroup.MasterClient ? "master" : "others",
-                ["buf"] = o.CachingOption != EventCaching.DoNotCache, ["global"] = o.CachingOption == EventCaching.AddToRoomCacheGlobal
+                ["to"] = o.Receivers == ReceiverGroup.All ? "all" : o.Receivers == ReceiverGroup.MasterClient ? "master" : "others"
             };
             if (o.TargetActors != null) m["targets"] = new JsonArray(o.TargetActors.Select(a => (JsonNode)a).ToArray());
             return Send(m);
@@ -230,7 +203,7 @@ namespace Photon.Pun
             targets.Remove(target);
         }
 
-        internal static void SendRpc(PhotonView view, string name, RpcTarget target, Player player, object[] args)
+        internal static void SendRpc(PhotonView view, string name, RpcTarget target, object[] args)
         {
             if (!InRoom)
             {
@@ -238,18 +211,16 @@ namespace Photon.Pun
                 return;
             }
             bool viaServer = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
-            bool local = player != null ? player.IsLocal
-                : target == RpcTarget.All || target == RpcTarget.AllBuffered || (target == RpcTarget.MasterClient && IsMasterClient);
+            bool local = target == RpcTarget.All || target == RpcTarget.AllBuffered || (target == RpcTarget.MasterClient && IsMasterClient);
             JsonObject m = new JsonObject
             {
                 ["op"] = "rpc", ["view"] = view.ViewID, ["name"] = name, ["args"] = Wire.Encode(args ?? new object[0]),
                 ["to"] = viaServer ? "all" : target == RpcTarget.MasterClient ? "master" : "others",
                 ["buf"] = target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer
             };
-            if (player != null) m["targets"] = new JsonArray(player.ActorNumber);
             // Sent first, so that RPCs the local call sends arrive after this one
-            if (player != null ? !player.IsLocal : !(target == RpcTarget.MasterClient && IsMasterClient)) Send(m);
-            if (local) Invoke(view, name, args ?? new object[0], LocalPlayer, Time);
+            if (!(target == RpcTarget.MasterClient && IsMasterClient)) Send(m);
+            if (local) Invoke(view, name, args ?? new object[0]);
         }
 
         internal static void SendNickName(string nick)
@@ -265,16 +236,6 @@ namespace Photon.Pun
         internal static bool SetRoomProperties(Hashtable props)
         {
             return InRoom && Send(new JsonObject { ["op"] = "roomProps", ["props"] = Wire.EncodeProps(props) });
-        }
-
-        // Outside a room the local player's properties change at once and go with the next join
-        internal static bool SetPlayerProperties(Player player, Hashtable props)
-        {
-            if (InRoom) return Send(new JsonObject { ["op"] = "playerProps", ["actor"] = player.ActorNumber, ["props"] = Wire.EncodeProps(props) });
-            if (!player.IsLocal) return false;
-            Wire.MergeProps(player.CustomProperties, Wire.EncodeProps(props));
-            if (conn != null) Send(new JsonObject { ["op"] = "props", ["props"] = Wire.EncodeProps(props) });
-            return true;
         }
 
         static bool Send(JsonObject m)

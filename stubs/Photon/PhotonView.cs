@@ -47,7 +47,6 @@ namespace Photon.Pun
         }
 
         public bool IsWriting { get; }
-        public bool IsReading => !IsWriting;
         public int Count => data.Count;
         internal List<object> Data => data;
 
@@ -87,8 +86,6 @@ namespace Photon.Pun
 
         // 0 for a scene view, which the master client controls
         public int OwnerActorNr { get; internal set; }
-        public bool IsRoomView => OwnerActorNr == 0;
-        public object[] InstantiationData { get; internal set; }
         internal bool instantiated;
 
         // Scene objects have no owner
@@ -97,12 +94,7 @@ namespace Photon.Pun
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            PhotonNetwork.SendRpc(this, methodName, target, null, parameters);
-        }
-
-        public void RPC(string methodName, Player targetPlayer, params object[] parameters)
-        {
-            PhotonNetwork.SendRpc(this, methodName, RpcTarget.Others, targetPlayer, parameters);
+            PhotonNetwork.SendRpc(this, methodName, target, parameters);
         }
 
         private void OnDestroy()

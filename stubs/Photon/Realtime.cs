@@ -1,4 +1,4 @@
-// Stand-in for Photon Realtime (Photon.Realtime): players, rooms, room and event options, and the client's states.
+// Stand-in for Photon Realtime (Photon.Realtime): players, rooms, room and event options, callbacks' types.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -21,7 +21,6 @@ namespace Photon.Realtime
         public int ActorNumber { get; internal set; }
         public bool IsLocal { get; }
         public string UserId { get; internal set; }
-        public Hashtable CustomProperties { get; } = new Hashtable();
         public bool IsMasterClient => PhotonNetwork.CurrentRoom != null && PhotonNetwork.CurrentRoom.MasterClientId == ActorNumber;
 
         // Only the local player's name is sent to the others
@@ -38,11 +37,8 @@ namespace Photon.Realtime
 
         internal void SetNick(string value) => nickName = value;
 
-        public bool SetCustomProperties(Hashtable propertiesToSet) => PhotonNetwork.SetPlayerProperties(this, propertiesToSet);
-
         public override bool Equals(object obj) => obj is Player p && p.ActorNumber == ActorNumber;
         public override int GetHashCode() => ActorNumber;
-        public override string ToString() => $"#{ActorNumber:00} '{NickName}'";
     }
 
     public class RoomInfo
@@ -58,15 +54,12 @@ namespace Photon.Realtime
         public bool IsOpen => isOpen;
         public bool IsVisible => isVisible;
         public Hashtable CustomProperties { get; } = new Hashtable();
-
-        public override string ToString() => $"Room: '{name}' {(isVisible ? "visible" : "hidden")},{(isOpen ? "open" : "closed")} {PlayerCount}/{maxPlayers} players.";
     }
 
     public class Room : RoomInfo
     {
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
         public int MasterClientId { get; internal set; }
-        public string[] PropertiesListedInLobby { get; internal set; }
         public new int PlayerCount => Players.Count;
 
         // As PUN's: these change at once here and are sent to the server and the others
@@ -80,12 +73,6 @@ namespace Photon.Realtime
         {
             get { return isVisible; }
             set { isVisible = value; PhotonNetwork.SendRoomState("visible", value); }
-        }
-
-        public new int MaxPlayers
-        {
-            get { return maxPlayers; }
-            set { maxPlayers = value; PhotonNetwork.SendRoomState("max", value); }
         }
 
         public Player GetPlayer(int id) => Players.TryGetValue(id, out Player p) ? p : null;
@@ -104,12 +91,6 @@ namespace Photon.Realtime
         public string[] CustomRoomPropertiesForLobby = new string[0];
     }
 
-    public class TypedLobby
-    {
-        public static readonly TypedLobby Default = new TypedLobby();
-        public string Name = "";
-    }
-
     public class AuthenticationValues
     {
         public AuthenticationValues() { }
@@ -119,25 +100,16 @@ namespace Photon.Realtime
 
     public enum ReceiverGroup : byte { Others = 0, All = 1, MasterClient = 2 }
 
-    public enum EventCaching : byte { DoNotCache = 0, AddToRoomCache = 4, AddToRoomCacheGlobal = 5 }
-
     public class RaiseEventOptions
     {
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
         public ReceiverGroup Receivers;
         public int[] TargetActors;
-        public EventCaching CachingOption;
     }
 
     public enum DisconnectCause
     {
         None, ExceptionOnConnect, Exception, ServerTimeout, ClientTimeout, DisconnectByServerLogic, DisconnectByClientLogic
-    }
-
-    public enum ClientState
-    {
-        PeerCreated, ConnectingToMasterServer, ConnectedToMasterServer, JoiningLobby, JoinedLobby,
-        Joining, Joined, Leaving, Disconnecting, Disconnected
     }
 
     public interface IOnEventCallback
@@ -149,10 +121,6 @@ namespace Photon.Realtime
     public class LoadBalancingClient
     {
         public event Action<EventData> EventReceived;
-
-        public ClientState State => PhotonNetwork.NetworkClientState;
-        public Player LocalPlayer => PhotonNetwork.LocalPlayer;
-        public Room CurrentRoom => PhotonNetwork.CurrentRoom;
 
         internal void RaiseEventReceived(EventData e) => EventReceived?.Invoke(e);
     }

@@ -7,11 +7,11 @@ namespace PlayFab.ClientModels
     public class LoginWithCustomIDRequest { public string CustomId; public bool? CreateAccount; }
     public class LoginWithEmailAddressRequest { public string Email; public string Password; }
     public class RegisterPlayFabUserRequest { public string Email; public string Password; public string DisplayName; }
-    public class LoginResult { public string PlayFabId; public bool NewlyCreated; }
-    public class RegisterPlayFabUserResult { public string PlayFabId; }
+    public class LoginResult { }
+    public class RegisterPlayFabUserResult { }
 
     public class UpdateUserTitleDisplayNameRequest { public string DisplayName; }
-    public class UpdateUserTitleDisplayNameResult { public string DisplayName; }
+    public class UpdateUserTitleDisplayNameResult { }
 
     public class GetAccountInfoRequest { }
     public class GetAccountInfoResult { public UserAccountInfo AccountInfo; }
@@ -32,7 +32,7 @@ namespace PlayFab.ClientModels
     public class UpdatePlayerStatisticsResult { }
     public class GetLeaderboardRequest { public string StatisticName; public int StartPosition; public int? MaxResultsCount; }
     public class GetLeaderboardResult { public List<PlayerLeaderboardEntry> Leaderboard; }
-    public class PlayerLeaderboardEntry { public string PlayFabId; public string DisplayName; public int StatValue; public int Position; }
+    public class PlayerLeaderboardEntry { public string DisplayName; public int StatValue; }
 
     public class GetTimeRequest { }
     public class GetTimeResult { public DateTime Time; }

@@ -133,16 +133,16 @@ namespace PlayFab
         {
             Call(ok, fail, false, _ =>
             {
+                if (string.IsNullOrEmpty(request.CustomId)) throw new Fail("Invalid input parameters");
                 Account a = Accounts().Find(x => x.CustomId == request.CustomId);
-                bool created = a == null && request.CreateAccount == true && !string.IsNullOrEmpty(request.CustomId);
-                if (created)
+                if (a == null && request.CreateAccount == true)
                 {
                     a = NewAccount();
                     a.CustomId = request.CustomId;
                     Save();
                 }
                 player = a ?? throw new Fail("User not found");
-                return new LoginResult { PlayFabId = a.PlayFabId, NewlyCreated = created };
+                return new LoginResult();
             });
         }
 
@@ -164,7 +164,7 @@ namespace PlayFab
                 Save();
                 // Registering also signs the new player in, as the service returns a session with it.
                 player = a;
-                return new RegisterPlayFabUserResult { PlayFabId = a.PlayFabId };
+                return new RegisterPlayFabUserResult();
             });
         }
 
@@ -175,7 +175,7 @@ namespace PlayFab
                 Account a = ByEmail(request.Email) ?? throw new Fail("User not found");
                 if (a.PasswordHash != Hash(request.Password)) throw new Fail("Invalid email address or password");
                 player = a;
-                return new LoginResult { PlayFabId = a.PlayFabId };
+                return new LoginResult();
             });
         }
 
@@ -198,7 +198,7 @@ namespace PlayFab
                     throw new Fail("Invalid input parameters", new Dictionary<string, List<string>> { { "DisplayName", new List<string> { "Display name must be between 3 and 25 characters." } } });
                 a.DisplayName = request.DisplayName;
                 Save();
-                return new UpdateUserTitleDisplayNameResult { DisplayName = a.DisplayName };
+                return new UpdateUserTitleDisplayNameResult();
             });
         }
 
@@ -248,7 +248,7 @@ namespace PlayFab
             {
                 Leaderboard = Accounts().Where(a => a.Statistics.ContainsKey(request.StatisticName))
                     .OrderByDescending(a => a.Statistics[request.StatisticName])
-                    .Select((a, i) => new PlayerLeaderboardEntry { PlayFabId = a.PlayFabId, DisplayName = a.DisplayName, StatValue = a.Statistics[request.StatisticName], Position = i })
+                    .Select(a => new PlayerLeaderboardEntry { DisplayName = a.DisplayName, StatValue = a.Statistics[request.StatisticName] })
                     .Skip(request.StartPosition).Take(request.MaxResultsCount ?? 10).ToList()
             });
         }

@@ -17,22 +17,21 @@ public class Relay
     class Client
     {
         public StreamWriter Out;
-        public string Nick = "", UserId = "", Version = "";
+        public string Nick = "", UserId = "";
         public bool InLobby;
         public Room Room;
         public int Actor = -1;
-        public JsonObject Props = new JsonObject();
     }
 
     class Room
     {
-        public string Name, Version;
+        public string Name;
         public int MaxPlayers, MasterActor, NextActor = 1, Level = -1;
         public bool IsOpen, IsVisible, PublishUserId;
         public JsonObject Props = new JsonObject();
         public List<string> LobbyKeys = new List<string>();
         public List<Client> Players = new List<Client>();
-        // Buffered RPCs, Instantiates and cached events in the order sent, with the sender's actor number (0: kept for good)
+        // Buffered RPCs and Instantiates in the order sent, with the sender's actor number
         public List<(int actor, string line)> Buffer = new List<(int, string)>();
     }
 
@@ -92,8 +91,6 @@ public class Relay
         {
             case "hello":
                 c.Nick = (string)m["nick"] ?? "";
-                c.Version = (string)m["ver"] ?? "";
-                if (m["props"] is JsonObject props) Merge(c.Props, props);
                 c.UserId = string.IsNullOrEmpty((string)m["uid"]) ? Guid.NewGuid().ToString() : (string)m["uid"];
                 Send(c, new JsonObject { ["op"] = "welcome", ["uid"] = c.UserId, ["time"] = Now, ["t0"] = m["t0"]?.DeepClone() });
                 return;
@@ -101,30 +98,23 @@ public class Relay
                 c.Nick = (string)m["nick"] ?? "";
                 if (r != null) ToRoom(r, new JsonObject { ["op"] = "nick", ["actor"] = c.Actor, ["nick"] = c.Nick }, c);
                 return;
-            case "props":
-                Merge(c.Props, m["props"].AsObject());
-                return;
             case "lobby":
                 c.InLobby = true;
                 Send(c, new JsonObject { ["op"] = "lobby" });
-                Send(c, RoomList(rooms.Values.Where(x => x.Version == c.Version && x.IsVisible)));
-                return;
-            case "unlobby":
-                c.InLobby = false;
-                Send(c, new JsonObject { ["op"] = "unlobby" });
+                Send(c, RoomList(rooms.Values.Where(x => x.IsVisible)));
                 return;
             case "create":
                 Create(c, m);
                 return;
             case "join":
                 rooms.TryGetValue((string)m["name"] ?? "", out r);
-                if (r == null || r.Version != c.Version) Fail(c, "join", 32758, "Game does not exist");
+                if (r == null) Fail(c, "join", 32758, "Game does not exist");
                 else if (!r.IsOpen) Fail(c, "join", 32764, "Game closed");
                 else if (IsFull(r)) Fail(c, "join", 32765, "Game full");
                 else Join(c, r);
                 return;
             case "random":
-                r = rooms.Values.FirstOrDefault(x => x.Version == c.Version && x.IsOpen && x.IsVisible && !IsFull(x) && Matches(x, m));
+                r = rooms.Values.FirstOrDefault(x => x.IsOpen && x.IsVisible && !IsFull(x));
                 if (r == null) Fail(c, "random", 32760, "No match found");
                 else Join(c, r);
                 return;
@@ -145,15 +135,8 @@ public class Relay
             case "roomState":
                 if (m["open"] != null) r.IsOpen = (bool)m["open"];
                 if (m["visible"] != null) r.IsVisible = (bool)m["visible"];
-                if (m["max"] != null) r.MaxPlayers = (int)m["max"];
-                ToRoom(r, new JsonObject { ["op"] = "roomState", ["open"] = r.IsOpen, ["visible"] = r.IsVisible, ["max"] = r.MaxPlayers }, c);
+                ToRoom(r, new JsonObject { ["op"] = "roomState", ["open"] = r.IsOpen, ["visible"] = r.IsVisible }, c);
                 ListChanged(r);
-                break;
-            case "playerProps":
-                Client p = r.Players.FirstOrDefault(x => x.Actor == (int)m["actor"]);
-                if (p == null) break;
-                Merge(p.Props, m["props"].AsObject());
-                ToRoom(r, new JsonObject { ["op"] = "playerProps", ["actor"] = p.Actor, ["props"] = m["props"].DeepClone() }, null);
                 break;
             case "level":
                 // The scene the master loaded: the others load it, and so does a later joiner
@@ -177,7 +160,7 @@ public class Relay
         string to = (string)m["to"];
         JsonArray targets = m["targets"] as JsonArray;
         string line = m.ToJsonString();
-        if ((bool?)m["buf"] == true) r.Buffer.Add(((bool?)m["global"] == true ? 0 : c.Actor, line));
+        if ((bool?)m["buf"] == true) r.Buffer.Add((c.Actor, line));
         foreach (Client p in r.Players.ToList())
         {
             bool send = targets != null ? targets.Any(t => (int)t == p.Actor)
@@ -197,7 +180,7 @@ public class Relay
         }
         Room r = new Room
         {
-            Name = name, Version = c.Version, MaxPlayers = (int)m["max"], IsOpen = (bool)m["open"], IsVisible = (bool)m["visible"],
+            Name = name, MaxPlayers = (int)m["max"], IsOpen = (bool)m["open"], IsVisible = (bool)m["visible"],
             PublishUserId = (bool)m["publishUserId"], Props = m["props"].DeepClone().AsObject(),
             LobbyKeys = m["lobbyKeys"].AsArray().Select(k => (string)k).ToList()
         };
@@ -244,15 +227,6 @@ public class Relay
 
     static bool IsFull(Room r) => r.MaxPlayers > 0 && r.Players.Count >= r.MaxPlayers;
 
-    // JoinRandomRoom's filter: expected max players and expected custom properties
-    static bool Matches(Room r, JsonObject m)
-    {
-        int max = (int?)m["max"] ?? 0;
-        if (max > 0 && r.MaxPlayers != max) return false;
-        JsonObject expected = m["props"] as JsonObject;
-        return expected == null || expected.All(p => r.Props[p.Key] != null && JsonNode.DeepEquals(r.Props[p.Key], p.Value));
-    }
-
     static void Merge(JsonObject target, JsonObject changes)
     {
         foreach (KeyValuePair<string, JsonNode> p in changes)
@@ -276,7 +250,6 @@ public class Relay
         {
             o["master"] = r.MasterActor;
             o["level"] = r.Level;
-            o["lobbyKeys"] = new JsonArray(r.LobbyKeys.Select(k => (JsonNode)k).ToArray());
         }
         return o;
     }
@@ -284,16 +257,16 @@ public class Relay
     // A player as seen by "viewer": the user id only if the room publishes it (or it is the viewer's own)
     static JsonObject PlayerJson(Room r, Client p, Client viewer) => new JsonObject
     {
-        ["actor"] = p.Actor, ["nick"] = p.Nick, ["uid"] = r.PublishUserId || p == viewer ? p.UserId : null, ["props"] = p.Props.DeepClone()
+        ["actor"] = p.Actor, ["nick"] = p.Nick, ["uid"] = r.PublishUserId || p == viewer ? p.UserId : null
     };
 
     JsonObject RoomList(IEnumerable<Room> list) =>
         new JsonObject { ["op"] = "rooms", ["list"] = new JsonArray(list.Select(x => (JsonNode)RoomJson(x, true)).ToArray()) };
 
-    // Tells the lobby's clients of the same game version about a room that changed or went away
+    // Tells the lobby's clients about a room that changed or went away
     void ListChanged(Room r)
     {
-        foreach (Client c in clients.Where(x => x.InLobby && x.Room == null && x.Version == r.Version))
+        foreach (Client c in clients.Where(x => x.InLobby && x.Room == null))
             Send(c, RoomList(new[] { r }));
     }
 

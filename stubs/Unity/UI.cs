@@ -19,7 +19,18 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (UnityAction call in listeners.ToArray()) call();
+            // As in Unity, a listener that throws is logged and the others still run.
+            foreach (UnityAction call in listeners.ToArray())
+            {
+                try
+                {
+                    call();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(e);
+                }
+            }
         }
     }
 }
