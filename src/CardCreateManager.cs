@@ -30,7 +30,6 @@ public class CardCreateManager : MonoBehaviour
 
         string[] lines = File.ReadAllLines(path);
         List<string> header = SplitCsvLine(lines[0]);
-        Sprite blankImage = new Sprite();
 
         for (int i = 1; i < lines.Length; i++)
         {
@@ -57,7 +56,8 @@ public class CardCreateManager : MonoBehaviour
             card.use = int.Parse(row["use"]);
             card.duration = int.Parse(row["duration"]);
             card.effect = row["effect"];
-            card.mainImage = blankImage;
+            // The art is a blank placeholder named after its card.
+            card.mainImage = new Sprite { name = card.name };
             foreach (string guardianClass in SplitList(row["guardianClasses"]))
             {
                 card.guardianClasses.Add(Enum.Parse<GuardianClass>(guardianClass));

@@ -396,7 +396,7 @@ public class CardManager : MonoBehaviour
                 else if (card.playCost.name == FirestormIDSystem.CurrencyName.SummonPoint)
                 {
                     // Only check for LordsBannerAbility
-                    var banner = HasEquipmentActiveAbility<LordsBannerAbility>();
+                    var banner = GameManager.instance.GetAllGuardiansOnBoard(teamIndex).Any(g => g.HasEquipmentActiveAbility<LordsBannerAbility>());
                     if (banner)
                     {
                         if (card.rarity >= FirestormIDSystem.CardRarity.Epic && card.type == FirestormIDSystem.CardType.Guardian)
@@ -723,8 +723,7 @@ public class CardManager : MonoBehaviour
                 IsTargetInRange(attackedStruct.structureIndex)) // Must be within attack range
             {
                 // A structure can only be hit while no enemy Guardian visible to this card stands
-                // in its lane; Wind Walk structure targeting makes this check return true, which
-                // blocks the structure.
+                // in its lane, unless Wind Walk allows structure targets.
                 if (!IsThereOpponentGuardianInThisLane(attackedStruct.structureIndex))
                 {
                     attackedStructure = attackedStruct;
@@ -733,9 +732,9 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        // ✅ A Tank in range must be targeted first
+        // ✅ A Tank in range must be targeted first (a release on no enemy may still be a lane swap)
         CardManager tankGuardian = FindTankGuardianInAllLanes();
-        if (tankGuardian != null && IsTargetInRange(tankGuardian.currentSlot.lane))
+        if (tankGuardian != null && IsTargetInRange(tankGuardian.currentSlot.lane) && (attackedGuardian != null || attackedStructure != null))
         {
             // Allow attack if the chosen target is a Tank
             bool attackingTank = attackedGuardian != null && attackedGuardian.card.guardianClasses.Contains(FirestormIDSystem.GuardianClass.Tank);
@@ -1289,11 +1288,9 @@ public class CardManager : MonoBehaviour
                 }
             }
             // === After check, safe to activate if it doesn't need a target ===
-            if (currentAbility != null && currentAbility.CanActivate(this, null) && !RequiresTarget(currentAbility))
+            if (currentAbility != null && !RequiresTarget(currentAbility) && currentAbility.CanActivate(this, null))
             {
-                // The untargeted path deducts the unmodified cost, while the check above used the
-                // modified cost.
-                GameManager.instance.DeductTeamPoint(teamIndex, FirestormIDSystem.CurrencyName.DZPoint, currentAbility.GetAbilityDZCost(this, null));
+                GameManager.instance.DeductTeamPoint(teamIndex, FirestormIDSystem.CurrencyName.DZPoint, GameManager.instance.GetModifiedDzCost(currentAbility.GetAbilityDZCost(this, null), teamIndex));
                 currentAbility.Activate(this, null);
                 ApplyExhaustedAfterAction();
 
@@ -1761,7 +1758,7 @@ public class CardManager : MonoBehaviour
     {
         if (windwalkAllowStructureTarget)
         {
-            return true;
+            return false;
         }
 
         // Only the first card in each slot is checked.
@@ -1784,8 +1781,7 @@ public class CardManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the first Tank found, so when two Tanks are present the one out of range can hide
-    /// the other.
+    /// Returns the first Tank found in range.
     /// </summary>
     private CardManager FindTankGuardianInAllLanes()
     {
@@ -1794,7 +1790,8 @@ public class CardManager : MonoBehaviour
             if (enemyCard.card.type == FirestormIDSystem.CardType.Guardian &&
                 enemyCard.card.guardianClasses.Contains(FirestormIDSystem.GuardianClass.Tank) &&
                 enemyCard.currentSlot != null &&
-                enemyCard.currentSlot.slotType == FirestormIDSystem.BoardSlotType.Board)
+                enemyCard.currentSlot.slotType == FirestormIDSystem.BoardSlotType.Board &&
+                IsTargetInRange(enemyCard.currentSlot.lane))
             {
                 return enemyCard;
             }

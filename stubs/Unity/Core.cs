@@ -632,6 +632,9 @@ namespace UnityEngine
         {
             if (value == null) return null;
             if (map.TryGetValue(value, out object mapped)) return mapped;
+            // A listener on a part of the prefab calls the same part of the copy.
+            if (value is Delegate d && d.Target != null && map.TryGetValue(d.Target, out object target))
+                return Delegate.CreateDelegate(d.GetType(), target, d.Method);
             Type t = value.GetType();
             if (value is Object || t.IsPrimitive || t.IsEnum || value is string || value is Delegate || t.IsValueType) return value;
             if (value is Array a)
