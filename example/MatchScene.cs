@@ -51,7 +51,9 @@ public static partial class Scenes
         list.playerUIParent = list.transform;
         list.otherPlayerUIPrefab = PlayerEntry("PlayerEntry");
         list.localPlayerUIPrefab = PlayerEntry("LocalPlayerEntry");
+        Button("PlayersButton", list.transform, "Players", list.Refresh);
         DemoGameManager demo = Obj("DemoGameManager", root).AddComponent<DemoGameManager>();
+        Button("LeaveMatchButton", canvas, "Leave Match", demo.DisconnectFromGame);
 
         Transform play = (gm.gamePlayUI = Obj("GamePlayPanel", canvas)).transform;
         gm.roundText = Text("RoundText", play);
@@ -64,8 +66,6 @@ public static partial class Scenes
         for (int i = 0; i < 3; i++) gm.ownStructureHealthTexts.Add(Text($"OwnStructure{i + 1}HP", play));
         for (int i = 0; i < 3; i++) gm.oppoStructureHealthTexts.Add(Text($"OppStructure{i + 1}HP", play));
         gm.endTurnButton = Button("EndTurnButton", play, "End Turn", gm.EndTurn).gameObject;
-        Button("PlayersButton", play, "Players", list.Refresh);
-        Button("LeaveMatchButton", play, "Leave Match", demo.DisconnectFromGame);
 
         gm.choiceSelectUI = Obj("ChoicePanel", canvas, false);
         gm.choiceSelectTitleText = Text("ChoiceTitle", gm.choiceSelectUI.transform);

@@ -37,13 +37,12 @@ public static partial class Scenes
 
     static void Wake(Transform root) => root.gameObject.SetActive(true);
 
-    static T Manager<T>(string name, Action<T> setup = null) where T : Component
+    static void Manager<T>(string name, Action<T> setup = null) where T : Component
     {
         Transform root = Root(name);
         T c = root.gameObject.AddComponent<T>();
         setup?.Invoke(c);
         Wake(root);
-        return c;
     }
 
     static TextMeshProUGUI Text(string name, Transform parent, string text = "")
@@ -54,13 +53,13 @@ public static partial class Scenes
     }
 
     // The label is the button's first child, where the game's code looks for it.
-    static Button Button(string name, Transform parent, string label, UnityAction action, bool active = true)
+    static Button Button(string name, Transform parent, string label, UnityAction action)
     {
-        GameObject go = Obj(name, parent, active);
+        GameObject go = Obj(name, parent);
         go.AddComponent<Image>();
         Button b = go.AddComponent<Button>();
-        if (label != null) Text(name + "Label", go.transform, label);
-        if (action != null) b.onClick.AddListener(action);
+        Text(name + "Label", go.transform, label);
+        b.onClick.AddListener(action);
         return b;
     }
 
@@ -160,9 +159,10 @@ public static partial class Scenes
         Transform set = Screen(MainMenuManager.MainMenuScreen.SettingsScreen, "Settings");
         Sprite on = Sprite("On"), off = Sprite("Off");
         settings.audioToggleStateSprites.AddRange(new[] { on, off });
-        settings.musicStateImage = Button("MusicToggleButton", set, "Music", settings.ToggleMusic).GetComponent<Image>();
-        settings.soundStateImage = Button("SoundToggleButton", set, "Sound", settings.ToggleSound).GetComponent<Image>();
-        settings.musicStateImage.sprite = settings.soundStateImage.sprite = on;
+        Button("MusicToggleButton", set, "Music", settings.ToggleMusic);
+        settings.musicStateImage = Picture("MusicState", set, on);
+        Button("SoundToggleButton", set, "Sound", settings.ToggleSound);
+        settings.soundStateImage = Picture("SoundState", set, on);
         Button("SettingsBackButton", set, "Back", menu.OpenMainScreen);
 
         Transform sel = Screen(MainMenuManager.MainMenuScreen.DeckSelectionScreen, "Decks");
@@ -228,15 +228,13 @@ public static partial class Scenes
         menu.registerButton = Button("RegisterButton", reg, "Register", menu.RegisterAction);
         Button("ToLoginButton", reg, "Back to Login", menu.OpenLoginScreen);
 
-        BuildDailyReward(root, out DailyRewardManager daily);
-        BuildPlayfabUI(root, daily);
+        BuildPlayfabUI(root, BuildDailyReward(root));
         Wake(root);
     }
 
-    static void BuildDailyReward(Transform root, out DailyRewardManager daily)
+    static DailyRewardManager BuildDailyReward(Transform root)
     {
-        daily = Obj("DailyReward", root).AddComponent<DailyRewardManager>();
-        DailyRewardManager d = daily;
+        DailyRewardManager d = Obj("DailyReward", root).AddComponent<DailyRewardManager>();
         d.mainUI = Obj("DailyRewardPanel", d.transform, false);
         Text("DailyRewardTitle", d.mainUI.transform, "Daily Reward");
         int[] amounts = { 100, 150, 200, 250, 300, 400, 500 };
@@ -253,6 +251,7 @@ public static partial class Scenes
         // Claimed, available, not yet.
         d.claimButtonColors.AddRange(new[] { Color.gray, Color.green, Color.black });
         Button("DailyRewardCloseButton", d.mainUI.transform, "Close", () => d.mainUI.SetActive(false));
+        return d;
     }
 
     static void BuildPlayfabUI(Transform root, DailyRewardManager daily)

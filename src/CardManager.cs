@@ -883,6 +883,8 @@ public class CardManager : MonoBehaviour
                 }
             }
         }
+        // An Equipment exhausted by its special ability recovers at the same time.
+        else RemoveStatus(FirestormIDSystem.CardStatus.Exhausted);
 
         // Reset Wind Walk targeting
         windwalkAllowGuardianTarget = false;
@@ -1288,7 +1290,7 @@ public class CardManager : MonoBehaviour
                 }
             }
             // === After check, safe to activate if it doesn't need a target ===
-            if (currentAbility != null && !RequiresTarget(currentAbility) && currentAbility.CanActivate(this, null))
+            if (currentAbility != null && currentAbility.CanActivate(this, null) && !RequiresTarget(currentAbility))
             {
                 GameManager.instance.DeductTeamPoint(teamIndex, FirestormIDSystem.CurrencyName.DZPoint, GameManager.instance.GetModifiedDzCost(currentAbility.GetAbilityDZCost(this, null), teamIndex));
                 currentAbility.Activate(this, null);
@@ -1307,6 +1309,8 @@ public class CardManager : MonoBehaviour
                     }
                 }
 
+                // Deselected here as well: on an exhausted card SelectAttackOrAbility stops early.
+                selectedAbilityIndex = -1;
                 SelectAttackOrAbility(-1); // Auto Deslect Special Ability
                 return;
             }

@@ -443,6 +443,8 @@ namespace UnityEngine
             ActiveScene = index;
             if (sceneBuilders.TryGetValue(index, out Action build)) build();
             else Debug.LogError($"No scene registered for build index {index}");
+            // What the new scene destroyed while waking is gone before its first Start.
+            FlushDestroyed();
             IsLoadingScene = false;
         }
 
