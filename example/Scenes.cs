@@ -317,6 +317,8 @@ public static partial class Scenes
         ui.connectionStatusText = Text("ConnectionStatus", welcome);
         ui.joinRoomButton = Button("JoinRoomButton", welcome, "Join Room", ui.JoinRandomRoom).gameObject;
         Button("ShopButton", welcome, "Shop", ui.OpenShopCanvas);
+        Button("PlayChallengeButton", welcome, "Challenge", ui.PlayChallenge);
+        Button("PlaySoloButton", welcome, "Solo", ui.PlaySolo);
 
         Transform room = Screen("RoomScreen", "Room");
         ui.inRoomScreen = room.gameObject;

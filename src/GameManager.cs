@@ -1250,6 +1250,8 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
 
     private void DisableGameplay()
     {
+        // No team has the turn any more, so Update keeps the button hidden and the timer ends no turn.
+        currentTurnTeamIndex = -1;
         endTurnButton.SetActive(false);
 
         foreach (var team in allTeams)
