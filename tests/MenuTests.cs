@@ -53,6 +53,7 @@ public class MenuTests
 
         // Playing solo from the online screen gives the button sound.
         Commands.Run("type GuestName Tester", TextWriter.Null);
+        Run(0.1f);
         Commands.Run("click GuestLoginButton", TextWriter.Null);
         Run(1f);
         Commands.Run("click PlaySoloButton", TextWriter.Null);
