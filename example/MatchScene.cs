@@ -69,7 +69,8 @@ public static partial class Scenes
 
         gm.choiceSelectUI = Obj("ChoicePanel", canvas, false);
         gm.choiceSelectTitleText = Text("ChoiceTitle", gm.choiceSelectUI.transform);
-        for (int i = 0; i < 4; i++)
+        // Voice of the Emperor offers the most choices: every other board Guardian, up to 5.
+        for (int i = 0; i < 5; i++)
         {
             int index = i;
             gm.choiceSelectionButtons.Add(Button($"Choice{i + 1}", gm.choiceSelectUI.transform, "", () => gm.SelectChoice(index)));

@@ -17,6 +17,9 @@ public class MatchTests
     static List<(string slot, string name, int atk, string rest)> Guardians(string screen) =>
         guardian.Matches(screen).Select(m => ($"Own.Lane{m.Groups[1].Value}.Guardian", m.Groups[2].Value, int.Parse(m.Groups[3].Value), m.Groups[5].Value)).ToList();
 
+    // A Guardian that can act: not Exhausted, Paralyzed or Confused.
+    static bool Ready((string slot, string name, int atk, string rest) g) => !Regex.IsMatch(g.rest, "Exhausted|Paralyzed|Confusion");
+
     // The same slot or structure as the other player names it.
     static string Mirror(string name) => (name.StartsWith("Own.") ? "Opp." : "Own.") + name.Substring(4);
 
@@ -53,7 +56,7 @@ public class MatchTests
     static int Attack(Client me, Client other, string structure = null, int most = 3)
     {
         int attacks = 0;
-        foreach (var g in Guardians(me.Show()).Where(g => g.atk > 0 && !g.rest.Contains("Exhausted")).Take(most))
+        foreach (var g in Guardians(me.Show()).Where(g => g.atk > 0 && Ready(g)).Take(most))
         {
             string s = me.Show(), lane = g.slot.Substring(0, 9);
             if (Points(s, "Own", "DZ") < 1 || s.Contains("GameOverResult")) break;
@@ -71,7 +74,7 @@ public class MatchTests
     static bool UseAbility(Client me, Client other)
     {
         string s = me.Show();
-        foreach (var g in Guardians(s).Where(g => abilities.ContainsKey(g.name) && !g.rest.Contains("Exhausted")))
+        foreach (var g in Guardians(s).Where(g => abilities.ContainsKey(g.name) && Ready(g)))
         {
             int dz = Points(s, "Own", "DZ");
             if (dz < abilities[g.name]) continue;
@@ -116,7 +119,8 @@ public class MatchTests
         // The coin toss names the first player, who gets 1 DZ, 1 SP and a card; the other 2 DZ, 1 SP.
         m.B.WaitFor("^CoinTossText: Coin Toss : [12]$", 10);
         var (first, second) = m.Turn();
-        string s = first.Show();
+        // The first End Turn button shows as the turn is given, while the drawn card is still on its way.
+        string s = first.Show("wait 1");
         Assert.Equal("Round : 1", Line(s, "RoundText"));
         Assert.Equal((1, 1, 2, 1), (Points(s, "Own", "DZ"), Points(s, "Own", "SP"), Points(s, "Opp", "DZ"), Points(s, "Opp", "SP")));
         Assert.Equal(4, Hand(s).Count);
@@ -137,8 +141,8 @@ public class MatchTests
             if (!done.Contains("attack") && Attack(me, other, null, 1) > 0) done.Add("attack");
             done.UnionWith(PlayCards(me, other, _ => true));
 
-            s = me.Show("click EndTurnButton");
-            Assert.Contains("button EndTurnButton [End Turn] (disabled)", s);
+            // The button is disabled at once, and hidden when the turn passes.
+            Assert.DoesNotMatch(@"(?m)^button EndTurnButton \[End Turn\]$", me.Show("click EndTurnButton"));
         }
         Assert.Equal(new[] { "Effect", "Equipment", "Field", "Guardian", "ability", "attack" }, done.OrderBy(x => x, StringComparer.Ordinal));
     }
@@ -154,6 +158,7 @@ public class MatchTests
         // The first player plays Guardians and points and attacks the main structure (Structure2,
         // in reach of every lane); the other only ends its turns.
         var (attacker, defender) = m.Turn();
+        attacker.Show("wait 1");
         string[] useful = { "Thrust_Knight", "Steadfast", "High_Beam", "Cheese_Collector", "Herbalist", "Iron_Sword", "Second_Wind", "Read_the_Manual", "SP_Token" };
         for (int turn = 0; turn < 60; turn++)
         {

@@ -100,6 +100,7 @@ public sealed class Client : IDisposable
     public Client(string name, string save, string[] deck, int port, int shop)
     {
         Name = name;
+        restart = (save, deck, port, shop);
         // The active deck is saved where DataFactoryManager reads it (key "deckData", 3 decks).
         Directory.CreateDirectory(save);
         DeckDataBank bank = new DeckDataBank { key = "deckData" };
@@ -110,6 +111,23 @@ public sealed class Client : IDisposable
             new BinaryFormatter().Serialize(f, bank);
 #pragma warning restore SYSLIB0011
         process = Launch("Host.dll", $"--save {save} --server 127.0.0.1:{port} --shop 127.0.0.1:{shop}", Path.Combine(save, "log.txt"), out lines);
+    }
+
+    // What the constructor was given, for Restart.
+    readonly (string save, string[] deck, int port, int shop) restart;
+
+    // Quits the game and waits for its process to end, so all it saved is on disk.
+    public void Quit()
+    {
+        process.StandardInput.WriteLine("quit");
+        Assert.True(process.WaitForExit(20000), $"{Name} did not quit");
+    }
+
+    // Quits, then starts the game again on the same save folder (its deck file written again).
+    public Client Restart()
+    {
+        Quit();
+        return new Client(Name, restart.save, restart.deck, restart.port, restart.shop);
     }
 
     public static Process Launch(string dll, string args, string log, out BlockingCollection<string> lines)
