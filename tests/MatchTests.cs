@@ -119,8 +119,7 @@ public class MatchTests
         // The coin toss names the first player, who gets 1 DZ, 1 SP and a card; the other 2 DZ, 1 SP.
         m.B.WaitFor("^CoinTossText: Coin Toss : [12]$", 10);
         var (first, second) = m.Turn();
-        // The first End Turn button shows as the turn is given, while the drawn card is still on its way.
-        string s = first.Show("wait 1");
+        string s = first.Show();
         Assert.Equal("Round : 1", Line(s, "RoundText"));
         Assert.Equal((1, 1, 2, 1), (Points(s, "Own", "DZ"), Points(s, "Own", "SP"), Points(s, "Opp", "DZ"), Points(s, "Opp", "SP")));
         Assert.Equal(4, Hand(s).Count);
@@ -134,7 +133,7 @@ public class MatchTests
             s = me.WaitFor(x => Line(x, "Own.Deck") == $"{deck[me] - 1} cards", "the draw", 5);
             deck[me]--;
             int round = int.Parse(Line(s, "RoundText").Split(':')[1]);
-            if (me == first && round > 1) Assert.Equal(round, Points(s, "Own", "DZ"));
+            if (me == first && round > 1) Assert.Equal(Math.Min(round, 10), Points(s, "Own", "DZ"));
             Assert.Matches(@"^Time Left: \d+s$", Line(s, "TurnTimer"));
 
             if (!done.Contains("ability") && UseAbility(me, other)) done.Add("ability");
@@ -158,7 +157,6 @@ public class MatchTests
         // The first player plays Guardians and points and attacks the main structure (Structure2,
         // in reach of every lane); the other only ends its turns.
         var (attacker, defender) = m.Turn();
-        attacker.Show("wait 1");
         string[] useful = { "Thrust_Knight", "Steadfast", "High_Beam", "Cheese_Collector", "Herbalist", "Iron_Sword", "Second_Wind", "Read_the_Manual", "SP_Token" };
         for (int turn = 0; turn < 60; turn++)
         {
@@ -177,7 +175,7 @@ public class MatchTests
         Assert.Equal("0/100 HP (main)", Line(won, "Opp.Structure2"));
         Assert.Equal("0/100 HP (main)", Line(lost, "Own.Structure2"));
         Assert.Equal("0 HP", Line(lost, "OwnStructure2HP"));
-        // Play has stopped: no one has a turn to end, and the turn timer ends none.
+        // Play has stopped: neither side has a turn to end.
         Assert.DoesNotContain("EndTurnButton", attacker.Show("wait 1"));
         Assert.DoesNotContain("EndTurnButton", defender.Show());
         // The defender never played: its hand filled up and later draws went to the discard pile.

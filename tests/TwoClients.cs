@@ -58,12 +58,18 @@ public sealed class TwoClients : IDisposable
         B.WaitFor("MulliganTimer: Time Left", 30);
     }
 
-    // The two clients as (the one to play, the other), once a turn has begun.
+    // The two clients as (the one to play, the other), once a turn has begun: its End Turn button
+    // is enabled, and a second later the card drawn for it has reached the hand (a card on its way
+    // cannot be picked up).
     public (Client, Client) Turn()
     {
         for (int i = 0; i < 100; i++)
             foreach (Client c in new[] { A, B })
-                if (Regex.IsMatch(c.Show("wait 0.1"), @"^button EndTurnButton \[End Turn\]$", RegexOptions.Multiline)) return (c, c == A ? B : A);
+                if (Regex.IsMatch(c.Show("wait 0.1"), @"^button EndTurnButton \[End Turn\]$", RegexOptions.Multiline))
+                {
+                    c.Show("wait 1");
+                    return (c, c == A ? B : A);
+                }
         throw new Exception("no turn began");
     }
 
