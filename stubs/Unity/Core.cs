@@ -29,7 +29,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name;
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
 
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
         public static void DontDestroyOnLoad(Object obj)
@@ -79,7 +78,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
 
@@ -131,8 +129,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Engine.Hierarchy(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
-        public bool CompareTag(string t) => tag == t;
 
         public static GameObject Find(string name) => Engine.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
@@ -149,8 +145,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public bool CompareTag(string t) => gameObject.tag == t;
     }
 
     public class Behaviour : Component
@@ -221,23 +215,11 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : WaitForSeconds
-    {
-        public WaitForSecondsRealtime(float seconds) : base(seconds) { }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -337,7 +319,6 @@ namespace UnityEngine
         public static event Action PreUpdate;
         public static bool Quit { get; internal set; }
         public static int ActiveScene { get; private set; } = -1;
-        public static bool IsLoadingScene { get; private set; }
 
         public static IEnumerable<GameObject> AllObjects => objects.Where(g => g.InScene).ToList();
 
@@ -437,7 +418,6 @@ namespace UnityEngine
 
         static void LoadNow(int index)
         {
-            IsLoadingScene = true;
             foreach (GameObject g in objects.Where(g => g.transform.parent == null && !g.keepOnLoad && !g.isPrefab).ToList())
                 DestroyNow(g);
             ActiveScene = index;
@@ -445,7 +425,6 @@ namespace UnityEngine
             else Debug.LogError($"No scene registered for build index {index}");
             // What the new scene destroyed while waking is gone before its first Start.
             FlushDestroyed();
-            IsLoadingScene = false;
         }
 
         internal static void SendMessage(object target, string method)

@@ -14,13 +14,11 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime => deltaTime;
         public static float time { get; private set; }
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
             deltaTime = dt;
             time += dt;
-            frameCount++;
         }
     }
 
@@ -90,7 +88,6 @@ namespace UnityEngine
         static Vector3 hostPosition;
 
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount => 0;
 
         /// <summary>
         /// The host moves the mouse and holds or releases its left button; the change is seen from
@@ -170,7 +167,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         internal virtual bool Hit(Ray ray, out float distance) { distance = 0; return false; }
     }
 
@@ -302,7 +298,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
     }
     #endregion
 }

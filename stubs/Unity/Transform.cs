@@ -45,9 +45,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
@@ -77,15 +74,6 @@ namespace UnityEngine
             if (wasActive && !isActive) Engine.Deactivate(gameObject, true);
             else if (!wasActive && isActive) Engine.Activate(gameObject);
         }
-
-        public void SetAsLastSibling()
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Add(this);
-        }
-
-        public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
 
         internal T GetComponentInChildren<T>()
         {
