@@ -481,6 +481,7 @@ public class CardManager : MonoBehaviour
                             {
                                 linkedEquipmentOfGuardian = existingEquip;
                                 existingEquip.linkedGuardianOfEquipment = this;
+                                GameManager.instance.SyncEquipmentLink(this, existingEquip);
 
                                 existingEquip.TriggerEquipmentAbilities(TriggerEvent.OnEquip);
                                 Debug.Log($"{existingEquip.card.name} linked to newly placed Guardian: {card.name}");
@@ -528,6 +529,7 @@ public class CardManager : MonoBehaviour
                         {
                             linkedGuardianOfEquipment = guardian;
                             guardian.linkedEquipmentOfGuardian = this;
+                            GameManager.instance.SyncEquipmentLink(guardian, this);
 
                             // ✅ Trigger Equipment Effect on Equip
                             TriggerEquipmentAbilities(TriggerEvent.OnEquip); 

@@ -1050,6 +1050,22 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
         target.UpdateHPLinkLine();
     }
 
+    // Links are set on the owner's client only; the other client needs them too, as an attack
+    // resolved there discards a defeated Guardian with its Equipment.
+    public void SyncEquipmentLink(CardManager guardian, CardManager equipment)
+    {
+        PV.RPC("RPC_SyncEquipmentLink", RpcTarget.Others, guardian.teamIndex, guardian.cardIndex, equipment.cardIndex);
+    }
+
+    [PunRPC]
+    private void RPC_SyncEquipmentLink(int teamIndex, int guardianIndex, int equipmentIndex)
+    {
+        if (!TryGetCardManager(teamIndex, guardianIndex, out CardManager guardian)) return;
+        if (!TryGetCardManager(teamIndex, equipmentIndex, out CardManager equipment)) return;
+        guardian.linkedEquipmentOfGuardian = equipment;
+        equipment.linkedGuardianOfEquipment = guardian;
+    }
+
     private void OverrideCurrentHealth(CardManager cardM, float newHealth)
     {
         cardM.currentHealth = newHealth;

@@ -192,4 +192,60 @@ public class MatchTests
         foreach (Client c in new[] { attacker, defender })
             c.WaitFor("^== scene 1 ==$", 10);
     }
+
+    [Fact]
+    public void AnEquippedGuardianDefeatedByTheOpponentTakesItsEquipmentToTheDiscardPileOnBothSides()
+    {
+        // Alice's Guardians are weak (15 to 20 HP), Bob's hit for 10 to 30. Neither deck has Burn,
+        // Poison, Shield, Stealth or Tank, so only an attack on Bob's client defeats a Guardian.
+        string[] alice =
+        {
+            "Squire", "Squire", "Squire", "Scurry", "Scurry", "Scurry", "High_Beam", "High_Beam", "Cast_Sneeze", "Cast_Sneeze",
+            "Iron_Sword", "Iron_Sword", "Iron_Sword", "Second_Wind", "Second_Wind", "Repair_Hammer", "Repair_Hammer",
+            "Read_the_Manual", "Read_the_Manual", "Read_the_Manual", "SP_Token", "SP_Token", "SP_Token", "Salt_Mines", "Salt_Mines",
+        };
+        string[] bob =
+        {
+            "Thrust_Knight", "Thrust_Knight", "Thrust_Knight", "Squire", "Squire", "Squire", "Steadfast", "Steadfast",
+            "Loose_Formation", "Loose_Formation", "Baolan_Sentinel", "Bloody_Fury", "Who", "Apex_Predator", "Emperor",
+            "Iron_Sword", "Iron_Sword", "Iron_Sword",
+            "Read_the_Manual", "Read_the_Manual", "Read_the_Manual", "SP_Token", "SP_Token", "SP_Token", "Salt_Mines",
+        };
+        using TwoClients m = new TwoClients(alice, bob);
+        m.EnterMatch();
+        m.A.Show("click ConfirmButton");
+        m.B.Show("click ConfirmButton");
+
+        // Bob's Guardians attack an equipped Guardian of Alice's in reach (one lane aside) until it falls.
+        string lane = null, equipment = null;
+        int discarded = 0;
+        for (int turn = 0; turn < 20 && equipment == null; turn++)
+        {
+            var (me, other) = m.Turn();
+            string s = me.Show();
+            foreach (var g in Guardians(s).Where(g => me == m.B && Ready(g)))
+            {
+                s = me.Show();
+                lane = Enumerable.Range(1, 3).Select(l => $"Lane{l}").FirstOrDefault(l => Math.Abs(l[4] - g.slot[8]) <= 1
+                    && Line(s, $"Opp.{l}.Guardian") != "-" && Line(s, $"Opp.{l}.Equipment") != "-");
+                if (Points(s, "Own", "DZ") < 1 || lane == null) continue;
+                string before = Line(other.Show(), $"Own.{lane}.Guardian"), equipped = Line(s, $"Opp.{lane}.Equipment").Split(' ')[0];
+                discarded = Count(Line(s, "Opp.Discard"), equipped);
+                me.Show($"drag {g.slot} Opp.{lane}.Guardian");
+                other.WaitFor(o => Line(o, $"Own.{lane}.Guardian") != before, "the attack");
+                if (Line(me.Show(), $"Opp.{lane}.Guardian") == "-") { equipment = equipped; break; }
+            }
+            // Both play every card they can (Alice's Equipment goes on a Guardian of hers), so no hand fills up.
+            if (equipment == null) PlayCards(me, other, _ => true);
+            me.Show("click EndTurnButton");
+        }
+
+        // On both sides the Equipment has left its lane for Alice's discard pile.
+        Assert.True(equipment != null, $"no equipped Guardian fell:\n{m.A.Show()}");
+        foreach (var (c, side) in new[] { (m.B, "Opp"), (m.A, "Own") })
+        {
+            string s = c.WaitFor(x => Line(x, $"{side}.{lane}.Equipment") == "-", $"{equipment} gone from {side}.{lane}.Equipment", 5);
+            Assert.Equal(discarded + 1, Count(Line(s, side + ".Discard"), equipment));
+        }
+    }
 }
