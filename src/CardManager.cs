@@ -1292,7 +1292,7 @@ public class CardManager : MonoBehaviour
                 }
             }
             // === After check, safe to activate if it doesn't need a target ===
-            if (currentAbility != null && currentAbility.CanActivate(this, null) && !RequiresTarget(currentAbility))
+            if (currentAbility != null && !RequiresTarget(currentAbility) && currentAbility.CanActivate(this, null))
             {
                 GameManager.instance.DeductTeamPoint(teamIndex, FirestormIDSystem.CurrencyName.DZPoint, GameManager.instance.GetModifiedDzCost(currentAbility.GetAbilityDZCost(this, null), teamIndex));
                 currentAbility.Activate(this, null);

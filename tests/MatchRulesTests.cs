@@ -284,6 +284,24 @@ public class MatchRulesTests
         Run(0.04f);
         Assert.True(enemy.HasStatus(CardStatus.Shield));
         Assert.False(gm.isActionBlocked);
+
+        // Selecting a targeted ability whose check reads its target logs no error; the drag pays.
+        gm.MoveCardToDiscardPile(medic);
+        CardManager sneeze = Deal(0, "Cast_Sneeze", "Lane3.Guardian");
+        StringWriter log = new StringWriter();
+        TextWriter err = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            Use(sneeze, "Cast Sneeze");
+        }
+        finally
+        {
+            Console.SetError(err);
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
+        Drag(sneeze, enemy);
+        Assert.Equal(4, Points(CurrencyName.DZPoint));
     }
 
     [Fact]
