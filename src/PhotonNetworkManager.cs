@@ -117,13 +117,16 @@ public class PhotonNetworkManager : MonoBehaviourPunCallbacks, IOnEventCallback
             PhotonNetwork.NickName = userID.Split('@')[0];
         }
 
-        // A second login while connected only renames; the user id is fixed for the connection.
-        if (!PhotonNetwork.IsConnected)
+        // The user id is fixed for a connection, so a second login reconnects as the new account
+        // and OnConnectedToMaster comes again.
+        if (PhotonNetwork.IsConnected)
         {
-            PhotonNetwork.AuthValues = new AuthenticationValues(userID);
-            PhotonNetwork.AutomaticallySyncScene = true;
-            PhotonNetwork.ConnectUsingSettings();
+            PhotonNetwork.Disconnect();
+            yield return new WaitUntil(() => !PhotonNetwork.IsConnected);
         }
+        PhotonNetwork.AuthValues = new AuthenticationValues(userID);
+        PhotonNetwork.AutomaticallySyncScene = true;
+        PhotonNetwork.ConnectUsingSettings();
     }
 
     public override void OnConnectedToMaster()

@@ -23,7 +23,7 @@ public class LobbyTests
     {
         c.WaitFor("button GuestLoginButton");
         c.Show($"type GuestName {c.Name}", "click GuestLoginButton");
-        string s = c.WaitFor("Connected to");
+        string s = c.WaitFor("button JoinRoomButton");
         Assert.Contains($"PhotonNickName: Photon Nick Name : {c.Name}", s);
         Assert.Matches(@"PhotonUserId: Photon User ID : \w+ / Connected to : 127\.0\.0\.1:\d+", s);
     }
@@ -119,6 +119,11 @@ public class LobbyTests
     public void FriendsAndInvitations()
     {
         using TwoClients t = new TwoClients();
+        // A is first connected with a shop account; the guest login then connects as the guest.
+        t.A.WaitFor("button ToRegisterButton");
+        t.A.Show("click ToRegisterButton", "type RegisterUserName shopper", "type RegisterEmail shopper@mail.example",
+            "type RegisterPassword secret1", "click RegisterButton");
+        t.A.WaitFor(Battle);
         GuestLogin(t.A);
         GuestLogin(t.B);
 
