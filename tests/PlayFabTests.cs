@@ -84,7 +84,7 @@ public class PlayFabTests
         Do("type PfRegisterPassword secret1", "type PfRegisterConfirmPassword secret2", "click PfRegisterButton");
         Assert.Equal("Password didn't match", TextOf("ErrorText"));
         Do("type PfRegisterEmail alice", "type PfRegisterConfirmPassword secret1", "click PfRegisterButton");
-        Assert.Contains("Email: Email address is not valid.", TextOf("ErrorText"));
+        Assert.Contains("Email: This is not an e-mail address.", TextOf("ErrorText"));
         Do("type PfRegisterEmail alice@mail.example", "click PfRegisterButton");
         Assert.Equal("Welcome \nAlice", TextOf("WelcomeText"));
         Assert.Equal(LoginDataBank.LoginType.Email, Login.selectedLoginType);
@@ -94,12 +94,12 @@ public class PlayFabTests
         Start(dir);
         Assert.Equal("alice@mail.example", GameObject.Find("PfLoginEmail").GetComponent<TMP_InputField>().text);
         Do("type PfLoginPassword wrong12", "click PfLoginButton");
-        Assert.Equal("/Client/LoginWithEmailAddress: Invalid email address or password", TextOf("ErrorText"));
+        Assert.Equal("/Client/LoginWithEmailAddress: The e-mail address or the password is wrong", TextOf("ErrorText"));
         Do("type PfLoginEmail bob@mail.example", "click PfLoginButton");
-        Assert.Equal("/Client/LoginWithEmailAddress: User not found", TextOf("ErrorText"));
+        Assert.Equal("/Client/LoginWithEmailAddress: No such player", TextOf("ErrorText"));
         Do("click PfLoginBackButton", "click EmailRegisterScreenButton", "type PfRegisterUserName Alice2", "type PfRegisterEmail alice@mail.example",
             "type PfRegisterPassword secret1", "type PfRegisterConfirmPassword secret1", "click PfRegisterButton");
-        Assert.Equal("/Client/RegisterPlayFabUser: Email address not available", TextOf("ErrorText"));
+        Assert.Equal("/Client/RegisterPlayFabUser: This e-mail address is already registered", TextOf("ErrorText"));
         Do("click PfRegisterBackButton", "click EmailLoginScreenButton", "type PfLoginEmail alice@mail.example", "type PfLoginPassword secret1", "click PfLoginButton");
         Assert.Equal("Welcome \nAlice", TextOf("WelcomeText"));
     }
@@ -111,7 +111,7 @@ public class PlayFabTests
         RegisterAlice();
         Start(dir);
         Do("click ForgotPasswordButton", "type ResetEmail nobody@mail.example", "click ResetPasswordButton");
-        Assert.Equal("/Client/SendAccountRecoveryEmail: User not found", TextOf("ErrorText"));
+        Assert.Equal("/Client/SendAccountRecoveryEmail: No such player", TextOf("ErrorText"));
         Do("type ResetEmail alice@mail.example", "click ResetPasswordButton");
         Assert.Equal("PLEASE CHECK YOUR EMAIL!", TextOf("ResetNotification"));
         Assert.Null(GameObject.Find("ResetPasswordButton"));

@@ -80,9 +80,9 @@ public class ShopTests
         Do($"type LoginEmail {email}", "type LoginPassword", "click LoginButton");
         Assert.Equal("Please enter a Password", TextOf("LoginError"));
         Do("type LoginPassword wrong", "click LoginButton");
-        Assert.Equal($"The password you entered for the email address {email} is incorrect.", TextOf("LoginError"));
+        Assert.Equal($"Wrong password for {email}.", TextOf("LoginError"));
         Do("type LoginEmail nobody@mail.example", "type LoginPassword pw1234", "click LoginButton");
-        Assert.Equal("Unknown email address. Check again or try your username.", TextOf("LoginError"));
+        Assert.Equal("No account uses this e-mail address.", TextOf("LoginError"));
         Do("click TestEmailButton");
         Assert.Equal("test@shop.example", GameObject.Find("LoginEmail").GetComponent<TMP_InputField>().text);
         Do($"type LoginEmail {email}", "type LoginPassword pw1234", "click LoginButton");
@@ -115,7 +115,7 @@ public class ShopTests
 
         Start();
         Register(email, name + "b", "other");
-        Assert.Equal("An account is already registered with your email address. Please log in.", TextOf("RegisterError"));
+        Assert.Equal("This e-mail address already has an account; log in with it instead.", TextOf("RegisterError"));
         Do("click ToLoginButton", $"type LoginEmail {email}", "type LoginPassword pw1234", "click LoginButton");
         Assert.True(Shown("MainScreen"));
     }

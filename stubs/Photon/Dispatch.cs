@@ -223,7 +223,7 @@ namespace Photon.Pun
             if (newId == 0) return;
             Hook();
             if (views.TryGetValue(newId, out PhotonView other) && other != null && !ReferenceEquals(other, view))
-                Debug.LogError($"PhotonView ID duplicate found: {newId}. New: {view} old: {other}. Maybe one wasn't destroyed on scene load?!");
+                Debug.LogError($"View id {newId} of {view} is already used by {other}");
             views[newId] = view;
         }
 
@@ -244,7 +244,7 @@ namespace Photon.Pun
             GameObject prefab = Resources.Load<GameObject>((string)m["prefab"]);
             if (prefab == null)
             {
-                Debug.LogError("Failed to Instantiate prefab: " + (string)m["prefab"] + ". Verify the Prefab is in a Resources folder.");
+                Debug.LogError("Cannot create " + (string)m["prefab"] + ": no such prefab among the resources");
                 return null;
             }
             // As PUN's default pool: the copy starts inactive, so its views have their IDs and owner before Awake

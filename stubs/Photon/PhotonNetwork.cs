@@ -76,7 +76,7 @@ namespace Photon.Pun
         {
             if (conn != null)
             {
-                Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while disconnected. Current state: " + state);
+                Debug.LogWarning("Connect skipped: a connection is already there (" + state + ")");
                 return false;
             }
             Hook();
@@ -98,7 +98,7 @@ namespace Photon.Pun
         {
             if (state != State.OnMaster)
             {
-                Debug.LogWarning("JoinLobby() failed. Can only join a lobby when connected to the Master Server. Current state: " + state);
+                Debug.LogWarning("Lobby not joined: not on the master server (" + state + ")");
                 return false;
             }
             state = State.JoiningLobby;
@@ -125,7 +125,7 @@ namespace Photon.Pun
         {
             if (state != State.OnMaster && state != State.InLobby)
             {
-                Debug.LogWarning(what + "() failed. Client is not on the Master Server or not yet ready to call operations. Current state: " + state);
+                Debug.LogWarning(what + " skipped: not on the master server or still busy (" + state + ")");
                 return false;
             }
             lobbyBeforeJoin = InLobby;
@@ -138,7 +138,7 @@ namespace Photon.Pun
         {
             if (!InRoom)
             {
-                Debug.LogWarning("PhotonNetwork.LeaveRoom() failed. Not in a room. Current state: " + state);
+                Debug.LogWarning("Leave skipped: not in a room (" + state + ")");
                 return false;
             }
             state = State.Leaving;
@@ -156,13 +156,13 @@ namespace Photon.Pun
         {
             if (!InRoom)
             {
-                Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current state: " + state);
+                Debug.LogError("Cannot create " + prefabName + " outside a room (" + state + ")");
                 return null;
             }
             GameObject prefab = Resources.Load<GameObject>(prefabName);
             if (prefab == null)
             {
-                Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder.");
+                Debug.LogError("Cannot create " + prefabName + ": no such prefab among the resources");
                 return null;
             }
             JsonArray ids = new JsonArray();
@@ -180,7 +180,7 @@ namespace Photon.Pun
         {
             if (!InRoom || eventCode >= 200)
             {
-                Debug.LogWarning("RaiseEvent(" + eventCode + ") failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
+                Debug.LogWarning("Event " + eventCode + " not sent: events need a room and a code under 200");
                 return false;
             }
             RaiseEventOptions o = raiseEventOptions ?? RaiseEventOptions.Default;
@@ -207,7 +207,7 @@ namespace Photon.Pun
         {
             if (!InRoom)
             {
-                Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + name + "\" gets executed locally only, if at all.");
+                Debug.LogWarning("RPC \"" + name + "\" is not sent: not in a room");
                 return;
             }
             bool viaServer = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;

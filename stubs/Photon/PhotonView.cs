@@ -53,14 +53,14 @@ namespace Photon.Pun
         public void SendNext(object obj)
         {
             if (IsWriting) data.Add(obj);
-            else Debug.LogError("Error: you cannot write/send to a stream that is in reading mode!");
+            else Debug.LogError("This stream is being read; nothing can be written to it now");
         }
 
         public object ReceiveNext()
         {
             if (IsWriting)
             {
-                Debug.LogError("Error: you cannot read this stream that you are writing!");
+                Debug.LogError("This stream is being written; nothing can be read from it now");
                 return null;
             }
             return next < data.Count ? data[next++] : null;

@@ -117,7 +117,7 @@ namespace PlayFab
                 T result;
                 try
                 {
-                    if (needsLogin && who == null) throw new Fail("Must be logged in to call this method");
+                    if (needsLogin && who == null) throw new Fail("Log in first to make this call");
                     result = work(who);
                 }
                 catch (Fail f)
@@ -133,7 +133,7 @@ namespace PlayFab
         {
             Call(ok, fail, false, _ =>
             {
-                if (string.IsNullOrEmpty(request.CustomId)) throw new Fail("Invalid input parameters");
+                if (string.IsNullOrEmpty(request.CustomId)) throw new Fail("Some of the fields were refused");
                 Account a = Accounts().Find(x => x.CustomId == request.CustomId);
                 if (a == null && request.CreateAccount == true)
                 {
@@ -141,7 +141,7 @@ namespace PlayFab
                     a.CustomId = request.CustomId;
                     Save();
                 }
-                player = a ?? throw new Fail("User not found");
+                player = a ?? throw new Fail("No such player");
                 return new LoginResult();
             });
         }
@@ -151,11 +151,11 @@ namespace PlayFab
             Call(ok, fail, false, _ =>
             {
                 var bad = new Dictionary<string, List<string>>();
-                Check(bad, "Email", Regex.IsMatch(request.Email ?? "", @"^[^@\s]+@[^@\s]+\.[^@\s]+$"), "Email address is not valid.");
-                Check(bad, "Password", request.Password != null && request.Password.Length >= 6 && request.Password.Length <= 100, "Password must be between 6 and 100 characters.");
-                Check(bad, "DisplayName", request.DisplayName == null || DisplayNameOk(request.DisplayName), "Display name must be between 3 and 25 characters.");
-                if (bad.Count > 0) throw new Fail("Invalid input parameters", bad);
-                if (ByEmail(request.Email) != null) throw new Fail("Email address not available");
+                Check(bad, "Email", Regex.IsMatch(request.Email ?? "", @"^[^@\s]+@[^@\s]+\.[^@\s]+$"), "This is not an e-mail address.");
+                Check(bad, "Password", request.Password != null && request.Password.Length >= 6 && request.Password.Length <= 100, "A password takes 6 to 100 characters.");
+                Check(bad, "DisplayName", request.DisplayName == null || DisplayNameOk(request.DisplayName), "A name takes 3 to 25 characters.");
+                if (bad.Count > 0) throw new Fail("Some of the fields were refused", bad);
+                if (ByEmail(request.Email) != null) throw new Fail("This e-mail address is already registered");
 
                 Account a = NewAccount();
                 a.Email = request.Email.Trim();
@@ -172,8 +172,8 @@ namespace PlayFab
         {
             Call(ok, fail, false, _ =>
             {
-                Account a = ByEmail(request.Email) ?? throw new Fail("User not found");
-                if (a.PasswordHash != Hash(request.Password)) throw new Fail("Invalid email address or password");
+                Account a = ByEmail(request.Email) ?? throw new Fail("No such player");
+                if (a.PasswordHash != Hash(request.Password)) throw new Fail("The e-mail address or the password is wrong");
                 player = a;
                 return new LoginResult();
             });
@@ -183,7 +183,7 @@ namespace PlayFab
         {
             Call(ok, fail, false, _ =>
             {
-                Account a = ByEmail(request.Email) ?? throw new Fail("User not found");
+                Account a = ByEmail(request.Email) ?? throw new Fail("No such player");
                 // No mail leaves this machine; the log line stands for the recovery mail.
                 Debug.Log("PlayFab: account recovery mail sent to " + a.Email);
                 return new SendAccountRecoveryEmailResult();
@@ -195,7 +195,7 @@ namespace PlayFab
             Call(ok, fail, true, a =>
             {
                 if (!DisplayNameOk(request.DisplayName))
-                    throw new Fail("Invalid input parameters", new Dictionary<string, List<string>> { { "DisplayName", new List<string> { "Display name must be between 3 and 25 characters." } } });
+                    throw new Fail("Some of the fields were refused", new Dictionary<string, List<string>> { { "DisplayName", new List<string> { "A name takes 3 to 25 characters." } } });
                 a.DisplayName = request.DisplayName;
                 Save();
                 return new UpdateUserTitleDisplayNameResult();

@@ -108,14 +108,14 @@ public class Relay
                 return;
             case "join":
                 rooms.TryGetValue((string)m["name"] ?? "", out r);
-                if (r == null) Fail(c, "join", 32758, "Game does not exist");
-                else if (!r.IsOpen) Fail(c, "join", 32764, "Game closed");
-                else if (IsFull(r)) Fail(c, "join", 32765, "Game full");
+                if (r == null) Fail(c, "join", 32758, "No room has that name");
+                else if (!r.IsOpen) Fail(c, "join", 32764, "That room is not open");
+                else if (IsFull(r)) Fail(c, "join", 32765, "That room has no free place");
                 else Join(c, r);
                 return;
             case "random":
                 r = rooms.Values.FirstOrDefault(x => x.IsOpen && x.IsVisible && !IsFull(x));
-                if (r == null) Fail(c, "random", 32760, "No match found");
+                if (r == null) Fail(c, "random", 32760, "No open room to join");
                 else Join(c, r);
                 return;
         }
@@ -175,7 +175,7 @@ public class Relay
         if (string.IsNullOrEmpty(name)) name = Guid.NewGuid().ToString();
         if (rooms.ContainsKey(name))
         {
-            Fail(c, "create", 32766, "A game with the specified id already exist.");
+            Fail(c, "create", 32766, "A room with that name is already there.");
             return;
         }
         Room r = new Room

@@ -68,16 +68,16 @@ public static class Shop
         bool customersRoute = path == "/wp-json/wc/v3/customers";
         if (customersRoute && req.HttpMethod == "GET")
         {
-            if (!Authorized(req, key, secret, "woocommerce_rest_cannot_view", "Sorry, you cannot list resources.", out body)) return 401;
+            if (!Authorized(req, key, secret, "woocommerce_rest_cannot_view", "Listing customers needs the shop key.", out body)) return 401;
             string email = req.QueryString["email"];
             body = customers.FindAll(x => string.IsNullOrEmpty(email) || Same(x.email, email)).ConvertAll(View);
             return 200;
         }
         if (req.HttpMethod != "POST" || !(customersRoute || path == "/wp-json/game/v1/login"))
         {
-            return Error(404, "rest_no_route", "No route was found matching the URL and request method.", out body);
+            return Error(404, "rest_no_route", "The shop has nothing at this address for this method.", out body);
         }
-        if (customersRoute && !Authorized(req, key, secret, "woocommerce_rest_cannot_create", "Sorry, you are not allowed to create resources.", out body)) return 401;
+        if (customersRoute && !Authorized(req, key, secret, "woocommerce_rest_cannot_create", "Creating customers needs the shop key.", out body)) return 401;
 
         Dictionary<string, string> f = new Dictionary<string, string>();
         try
@@ -92,13 +92,13 @@ public static class Shop
         }
         catch (Exception)
         {
-            return Error(400, "rest_invalid_json", "Invalid JSON body passed.", out body);
+            return Error(400, "rest_invalid_json", "The request body could not be read as JSON.", out body);
         }
         string[] needed = customersRoute ? new[] { "email", "username", "password" } : new[] { "email", "password" };
         List<string> missing = new List<string>(Array.FindAll(needed, n => string.IsNullOrEmpty(f.GetValueOrDefault(n))));
         if (missing.Count > 0)
         {
-            return Error(400, "rest_missing_callback_param", "Missing parameter(s): " + string.Join(", ", missing), out body);
+            return Error(400, "rest_missing_callback_param", "These fields are required: " + string.Join(", ", missing), out body);
         }
 
         Customer found = customers.Find(x => Same(x.email, f["email"]));
@@ -106,15 +106,15 @@ public static class Shop
         {
             if (!System.Text.RegularExpressions.Regex.IsMatch(f["email"], @"^[^@\s]+@[^@\s]+$"))
             {
-                return Error(400, "registration-error-invalid-email", "Please provide a valid email address.", out body);
+                return Error(400, "registration-error-invalid-email", "That e-mail address does not look right.", out body);
             }
             if (found != null)
             {
-                return Error(400, "registration-error-email-exists", "An account is already registered with your email address. Please log in.", out body);
+                return Error(400, "registration-error-email-exists", "This e-mail address already has an account; log in with it instead.", out body);
             }
             if (customers.Exists(x => Same(x.username, f["username"])))
             {
-                return Error(400, "registration-error-username-exists", "An account is already registered with that username. Please choose another.", out body);
+                return Error(400, "registration-error-username-exists", "This user name is taken; pick a different one.", out body);
             }
             Customer c = new Customer { id = customers.Count + 1, email = f["email"], username = f["username"], password = f["password"], created = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss") };
             customers.Add(c);
@@ -123,11 +123,11 @@ public static class Shop
         }
         if (found == null)
         {
-            return Error(401, "invalid_email", "Unknown email address. Check again or try your username.", out body);
+            return Error(401, "invalid_email", "No account uses this e-mail address.", out body);
         }
         if (found.password != f["password"])
         {
-            return Error(401, "incorrect_password", "The password you entered for the email address " + found.email + " is incorrect.", out body);
+            return Error(401, "incorrect_password", "Wrong password for " + found.email + ".", out body);
         }
         body = new { success = true, user_id = found.id, email = found.email, username = found.username };
         return 200;
@@ -154,12 +154,12 @@ public static class Shop
         }
         if (pair.Length != 2 || pair[0] != key)
         {
-            Error(401, "woocommerce_rest_authentication_error", "Consumer key is invalid.", out body);
+            Error(401, "woocommerce_rest_authentication_error", "The shop key is not the one the shop knows.", out body);
             return false;
         }
         if (pair[1] != secret)
         {
-            Error(401, "woocommerce_rest_authentication_error", "Consumer secret is invalid.", out body);
+            Error(401, "woocommerce_rest_authentication_error", "The shop secret does not go with this key.", out body);
             return false;
         }
         return true;
