@@ -96,18 +96,8 @@ public class CardImportTests
     {
         Engine.Reset();
         // The import logs an error for a class or field name it cannot find.
-        StringWriter log = new StringWriter();
-        TextWriter stderr = Console.Error;
-        Console.SetError(log);
-        try
-        {
-            new GameObject("CardCreateManager").AddComponent<CardCreateManager>().ImportCards();
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.DoesNotContain("Error:", log.ToString());
+        string log = Logs.During(() => new GameObject("CardCreateManager").AddComponent<CardCreateManager>().ImportCards());
+        Assert.DoesNotContain("Error:", log);
         return Resources.LoadAll<CardID>("Cards");
     }
 

@@ -8,6 +8,26 @@ using Xunit;
 // The engine stand-in is one world per process, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+// What is logged to standard error while an action runs.
+static class Logs
+{
+    public static string During(Action action)
+    {
+        StringWriter log = new StringWriter();
+        TextWriter err = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetError(err);
+        }
+        return log.ToString();
+    }
+}
+
 public class CoreTests
 {
     static DataFactoryManager NewDataFactory(string dir)

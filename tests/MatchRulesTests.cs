@@ -288,18 +288,7 @@ public class MatchRulesTests
         // Selecting a targeted ability whose check reads its target logs no error; the drag pays.
         gm.MoveCardToDiscardPile(medic);
         CardManager sneeze = Deal(0, "Cast_Sneeze", "Lane3.Guardian");
-        StringWriter log = new StringWriter();
-        TextWriter err = Console.Error;
-        Console.SetError(log);
-        try
-        {
-            Use(sneeze, "Cast Sneeze");
-        }
-        finally
-        {
-            Console.SetError(err);
-        }
-        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.DoesNotContain("Exception", Logs.During(() => Use(sneeze, "Cast Sneeze")));
         Drag(sneeze, enemy);
         Assert.Equal(4, Points(CurrencyName.DZPoint));
     }

@@ -159,22 +159,15 @@ public class PlayFabTests
     {
         Start();
         Do("type GuestName Tester", "click GuestLoginButton");
-        StringWriter log = new StringWriter();
-        TextWriter err = Console.Error;
-        Console.SetError(log);
-        try
+        string log = Logs.During(() =>
         {
             PlayfabManager.instance.SetLeaderBoard("Wins", 12);
             Run(0.2f);
             PlayfabManager.instance.GetLeaderBoard("Wins", 0, 10);
             Run(0.2f);
-        }
-        finally
-        {
-            Console.SetError(err);
-        }
-        Assert.Contains("Successfully Leaderboard Updated", log.ToString());
-        Assert.DoesNotContain("Failed Leaderboard Error", log.ToString());
+        });
+        Assert.Contains("Successfully Leaderboard Updated", log);
+        Assert.DoesNotContain("Failed Leaderboard Error", log);
 
         List<PlayerLeaderboardEntry> board = null;
         PlayFabClientAPI.GetLeaderboard(new GetLeaderboardRequest { StatisticName = "Wins", MaxResultsCount = 10 }, r => board = r.Leaderboard, null);

@@ -127,21 +127,14 @@ public class ShopTests
         Start();
         Register(email, name, "pw1234");
         // The look-up's answer is only logged.
-        TextWriter error = Console.Error;
-        StringWriter log = new StringWriter();
-        Console.SetError(log);
-        try
+        string log = Logs.During(() =>
         {
             WooCommerceAPI.instance.GetUserAccount(email.ToUpperInvariant());
             Do();
             WooCommerceAPI.instance.GetUserAccount(NewEmail());
             Do();
-        }
-        finally
-        {
-            Console.SetError(error);
-        }
-        string[] lines = log.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        });
+        string[] lines = log.Split('\n', StringSplitOptions.RemoveEmptyEntries);
         Assert.Contains(lines, l => l.StartsWith("Account Data: [{") && l.Contains($"\"email\":\"{email}\"") && l.Contains($"\"username\":\"{name}\""));
         Assert.Contains(lines, l => l.Trim() == "Account Data: []");
     }
