@@ -3,6 +3,8 @@ using UnityEngine;
 using FirestormIDSystem;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
+using System;
+using System.Runtime.Serialization;
 using static FirestormIDSystem.IDSystemDataStructures;
 
 /// <summary>
@@ -65,7 +67,7 @@ public class DataFactoryManager : MonoBehaviour
     {
         BinaryFormatter bf = new BinaryFormatter();
         // File.Create truncates any existing file, so every save replaces the whole bank.
-        FileStream file = File.Create(Application.persistentDataPath + "/playerInfo.dat");
+        using FileStream file = File.Create(Application.persistentDataPath + "/playerInfo.dat");
         bf.Serialize(file, dataBank);
         file.Close();
     }
@@ -74,8 +76,8 @@ public class DataFactoryManager : MonoBehaviour
     {
         if (File.Exists(Application.persistentDataPath + "/playerInfo.dat"))
         {
-            BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/playerInfo.dat", FileMode.Open);
+            BinaryFormatter bf = new BinaryFormatter { Binder = new SaveFileBinder() };
+            using FileStream file = File.Open(Application.persistentDataPath + "/playerInfo.dat", FileMode.Open);
             dataBank = (DataBank)(bf.Deserialize(file));
             file.Close();
         }
@@ -156,7 +158,7 @@ public class DataFactoryManager : MonoBehaviour
         }
 
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Create(Application.persistentDataPath + "/" + currencyData.key + ".dat");
+        using FileStream file = File.Create(Application.persistentDataPath + "/" + currencyData.key + ".dat");
         bf.Serialize(file, currencyData);
         file.Close();
 
@@ -169,8 +171,8 @@ public class DataFactoryManager : MonoBehaviour
         // with its own stored key.
         if (File.Exists(Application.persistentDataPath + "/" + currencyData.key + ".dat"))
         {
-            BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/" + currencyData.key + ".dat", FileMode.Open);
+            BinaryFormatter bf = new BinaryFormatter { Binder = new SaveFileBinder() };
+            using FileStream file = File.Open(Application.persistentDataPath + "/" + currencyData.key + ".dat", FileMode.Open);
             currencyData = (CurrencyDataBank)(bf.Deserialize(file));
 
             file.Close();
@@ -246,7 +248,7 @@ public class DataFactoryManager : MonoBehaviour
         }
 
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Create(Application.persistentDataPath + "/" + loginData.key + ".dat");
+        using FileStream file = File.Create(Application.persistentDataPath + "/" + loginData.key + ".dat");
         bf.Serialize(file, loginData);
         file.Close();
     }
@@ -255,8 +257,8 @@ public class DataFactoryManager : MonoBehaviour
     {
         if (File.Exists(Application.persistentDataPath + "/" + loginData.key + ".dat"))
         {
-            BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/" + loginData.key + ".dat", FileMode.Open);
+            BinaryFormatter bf = new BinaryFormatter { Binder = new SaveFileBinder() };
+            using FileStream file = File.Open(Application.persistentDataPath + "/" + loginData.key + ".dat", FileMode.Open);
             loginData = (LoginDataBank)(bf.Deserialize(file));
 
             file.Close();
@@ -276,7 +278,7 @@ public class DataFactoryManager : MonoBehaviour
         }
 
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Create(Application.persistentDataPath + "/" + deckData.key + ".dat");
+        using FileStream file = File.Create(Application.persistentDataPath + "/" + deckData.key + ".dat");
         bf.Serialize(file, deckData);
         file.Close();
         Debug.Log("Deck data saved.");
@@ -286,8 +288,8 @@ public class DataFactoryManager : MonoBehaviour
     {
         if (File.Exists(Application.persistentDataPath + "/" + deckData.key + ".dat"))
         {
-            BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/" + deckData.key + ".dat", FileMode.Open);
+            BinaryFormatter bf = new BinaryFormatter { Binder = new SaveFileBinder() };
+            using FileStream file = File.Open(Application.persistentDataPath + "/" + deckData.key + ".dat", FileMode.Open);
             deckData = (DeckDataBank)(bf.Deserialize(file));
 
             file.Close();
@@ -319,5 +321,26 @@ public class DataFactoryManager : MonoBehaviour
     public bool CanStatusStack(CardStatus status)
     {
         return GetMaxStackForStatus(status) > 1;
+    }
+
+    // The save files sit in a folder the player can write to, so only the banks' own types and the
+    // plain values they hold are read back from them.
+    private class SaveFileBinder : SerializationBinder
+    {
+        static readonly Type[] saveTypes = { typeof(DataBank), typeof(CurrencyDataBank), typeof(CurrencyAmount), typeof(CurrencyName), typeof(LoginDataBank), typeof(LoginDataBank.LoginType), typeof(DeckDataBank), typeof(Deck) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type != null && IsSaveType(type)) return type;
+            throw new SerializationException("Not a save file type: " + typeName);
+        }
+
+        static bool IsSaveType(Type type)
+        {
+            if (type.IsArray) return IsSaveType(type.GetElementType());
+            if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) && IsSaveType(type.GetGenericArguments()[0]);
+            return type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || Array.IndexOf(saveTypes, type) >= 0;
+        }
     }
 }
