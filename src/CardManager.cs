@@ -86,6 +86,8 @@ public class CardManager : MonoBehaviour
     public int runeDeckTurnSkipper = 0;
     public bool windwalkAllowGuardianTarget = false;
     public bool windwalkAllowStructureTarget = false;
+    // On a Dreamers Realm card: the guardians it buffed, which lose the buff when it is discarded.
+    public List<CardManager> dreamersRealmBuffedGuardians = new List<CardManager>();
 
     // Card Linking
     [Header("Card Linking")]
@@ -1633,6 +1635,7 @@ public class CardManager : MonoBehaviour
                         if (currentAttack <= 0)
                         {
                             GameManager.instance.ResolveBuffAttack(fieldCard, this, dreamerBuff.buffAmount);
+                            fieldCard.dreamersRealmBuffedGuardians.Add(this);
                         }
                         return; // ✅ Only the first Dreamer's Realm found is applied
                     }

@@ -35,6 +35,7 @@ public class DreamersRealmAbility : CardAbilityBase
             if (c.currentAttack <= 0)
             {
                 GameManager.instance.ResolveBuffAttack(user, c, buffAmount);
+                user.dreamersRealmBuffedGuardians.Add(c);
             }
         }
 

@@ -28,12 +28,8 @@ public class DreamersRealmDebuffAbility : CardAbilityBase
         var guardians = GameManager.instance.GetAllGuardiansOnBoard(user.teamIndex);
         foreach (var c in guardians)
         {
-            // A guardian counts as boosted when current ATK is at least base plus buffAmount: base
-            // 20 and buff 10 need 30 or more.
-            float baseAtk = c.card.attack;
-            // This test is by value, so any guardian raised by 10 from any source also loses the
-            // 10.
-            if (c.currentAttack >= baseAtk + buffAmount)
+            // Only the guardians this Dreamers Realm buffed lose the buff.
+            if (user.dreamersRealmBuffedGuardians.Contains(c))
             {
                 GameManager.instance.ResolveDebuffAttack(user, c, buffAmount);
             }

@@ -719,8 +719,9 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
     {
         Debug.Log($"{attacker.card.name} attacks {defender.card.name}!");
 
-        // Shield Protection
-        if (defender.statuses.Contains(CardStatus.Shield))
+        // Shield Protection: a shielded hit deals no damage, so no damage passive fires for it.
+        bool shielded = defender.statuses.Contains(CardStatus.Shield);
+        if (shielded)
         {
             defender.RemoveStatus(CardStatus.Shield);
             defender.damageEffect.Play();
@@ -747,8 +748,8 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
 
         attacker.TriggerPassive(TriggerEvent.OnBasicAttack, defender.gameObject);
         float damageTaken = attacker.currentAttack;
-        defender.TriggerPassive(TriggerEvent.OnDamageTaken, attacker.gameObject);
-        if (damageTaken >= 10) defender.TriggerPassive(TriggerEvent.OnBigDamage, attacker.gameObject);
+        if (!shielded) defender.TriggerPassive(TriggerEvent.OnDamageTaken, attacker.gameObject);
+        if (!shielded && damageTaken >= 10) defender.TriggerPassive(TriggerEvent.OnBigDamage, attacker.gameObject);
 
         // Dukes Bastion - Burn the defender
         if (IsDukesBastionActiveAnywhere())
@@ -763,8 +764,9 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
     {
         Debug.Log($"{attacker.card.name} deals {damageValue} custom damage to {defender.card.name}!");
 
-        // Shield Protection
-        if (defender.statuses.Contains(CardStatus.Shield))
+        // Shield Protection: a shielded hit deals no damage, so no damage passive fires for it.
+        bool shielded = defender.statuses.Contains(CardStatus.Shield);
+        if (shielded)
         {
             defender.RemoveStatus(CardStatus.Shield);
             defender.damageEffect.Play();
@@ -789,8 +791,8 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
         }
 
         attacker.TriggerPassive(TriggerEvent.OnBasicAttack, defender.gameObject);
-        defender.TriggerPassive(TriggerEvent.OnDamageTaken, attacker.gameObject);
-        if (damageValue >= 10) defender.TriggerPassive(TriggerEvent.OnBigDamage, attacker.gameObject);
+        if (!shielded) defender.TriggerPassive(TriggerEvent.OnDamageTaken, attacker.gameObject);
+        if (!shielded && damageValue >= 10) defender.TriggerPassive(TriggerEvent.OnBigDamage, attacker.gameObject);
 
         CheckForWinCondition();
     }

@@ -32,8 +32,8 @@ public class GuardianAcademyBuff : CardAbilityBase
             // Relies on CardRarity ordering so that lower rarities compare as smaller.
             if (g.card.type == CardType.Guardian && g.card.rarity <= CardRarity.Uncommon)
             {
-                // Applies hpBonus through the normal heal path; no max HP value is changed here.
-                GameManager.instance.ResolveHeal(user, g, hpBonus);
+                // A full heal: GetMaxHealth adds the hpBonus while this field card stands.
+                GameManager.instance.ResolveHeal(user, g, g.GetMaxHealth());
             }
         }
     }

@@ -23,15 +23,17 @@ public class GuardianAcademyDebuff : CardAbilityBase
     }
 
     /// <summary>
-    /// Clamps each guardian's current HP down to its current maximum; guardians at or below max are
-    /// untouched.
+    /// Clamps each guardian's current HP down to its maximum without the bonus; guardians at or
+    /// below it are untouched.
     /// </summary>
     public override void Activate(CardManager user, GameObject target)
     {
         var guardians = GameManager.instance.GetAllGuardiansOnBoard();
         foreach (var g in guardians)
         {
-            float max = g.GetMaxHealth();
+            // The field card is still on the board here, so GetMaxHealth still adds the bonus that
+            // it gives Rare or lower guardians.
+            float max = g.GetMaxHealth() - (g.card.rarity <= CardRarity.Rare ? hpBonus : 0);
             if (g.currentHealth > max)
             {
                 g.currentHealth = max;

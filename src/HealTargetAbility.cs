@@ -11,8 +11,7 @@ public class HealTargetAbility : CardAbilityBase
         CardManager healTarget = target.GetComponent<CardManager>();
         if (healTarget != null && healTarget.teamIndex == user.teamIndex)
         {
-            // Adds HP directly, not through ResolveHeal, so current HP can exceed max.
-            healTarget.currentHealth += healAmount;
+            GameManager.instance.ResolveHeal(user, healTarget, healAmount);
             Debug.Log($"{user.card.name} healed {healTarget.card.name} for {healAmount} HP.");
         }
     }

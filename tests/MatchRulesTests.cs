@@ -194,6 +194,33 @@ public class MatchRulesTests
     }
 
     [Fact]
+    public void FieldCardsBuffOnSummonAndDreamersRealmTakesBackOnlyItsOwnBuff()
+    {
+        SetPoints(10, 0);
+        CardManager turt = Deal(0, "Shieldmaster_Turt", "Lane1.Guardian");
+        CardManager squire = Deal(0, "Squire", "Lane2.Guardian");
+        CardManager knight = Deal(0, "Thrust_Knight", "Lane3.Guardian");
+        squire.currentAttack = 0;
+        knight.currentAttack = 20;
+
+        // Dreamers Realm raises the 0 ATK Guardians; when it expires they lose it, and a Guardian
+        // raised by something else keeps its ATK.
+        CardManager realm = Deal(0, "Dreamers_Realm", "Hand1");
+        Drag(realm, Slot(0, "Field"));
+        Assert.Equal(new[] { 10f, 10f, 20f }, new[] { turt.currentAttack, squire.currentAttack, knight.currentAttack });
+        for (int round = 0; round < 2; round++)
+            typeof(GameManager).GetMethod("RPC_OnNewRound", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(gm, null);
+        Assert.Equal(BoardSlotType.Discard, realm.boardPos);
+        Assert.Equal(new[] { 0f, 0f, 20f }, new[] { turt.currentAttack, squire.currentAttack, knight.currentAttack });
+
+        // Guardian Academy fully heals Uncommon or lower Guardians, up to the +10 max HP it gives.
+        Run(1f);
+        squire.currentHealth = 5;
+        Drag(Deal(0, "Guardian_Academy", "Hand1"), Slot(0, "Field"));
+        Assert.Equal(25f, squire.currentHealth);
+    }
+
+    [Fact]
     public void StatusesStackToTheirLimitsAndTickAtTheOwnersTurnStart()
     {
         CardManager emperor = Deal(0, "Emperor", "Lane1.Guardian");
@@ -291,6 +318,19 @@ public class MatchRulesTests
         Assert.DoesNotContain("Exception", Logs.During(() => Use(sneeze, "Cast Sneeze")));
         Drag(sneeze, enemy);
         Assert.Equal(4, Points(CurrencyName.DZPoint));
+
+        // A hit on the shielded enemy Turt takes the Shield and deals no damage, so no prompt comes.
+        Run(2.1f);
+        gm.MoveCardToDiscardPile(sneeze);
+        CardManager herbalist = Deal(0, "Herbalist", "Lane3.Guardian");
+        Drag(herbalist, enemy);
+        Assert.False(enemy.HasStatus(CardStatus.Shield) || gm.isActionBlocked);
+
+        // Heal Target stops at the ally's max HP.
+        herbalist.ResolveStartOfTurn_OwnPlayer();
+        Use(herbalist, "Heal Target");
+        Drag(herbalist, squire);
+        Assert.Equal(15f, squire.currentHealth);
     }
 
     [Fact]
