@@ -25,7 +25,7 @@ public static class Ixdeto
     /// </summary>
     public static float GetHorizontalAngle(Vector3 direction, Vector3 sourceForward)
     {
-        return 180 - Vector3.Angle(direction, sourceForward);
+        return Vector3.Angle(direction, sourceForward);
     }
 
     #region Conversion Operations

@@ -24,6 +24,8 @@ public class MusicManager : MonoBehaviour
     }
     public List<MusicSource> musicSources = new List<MusicSource>();
     public int curMusicSourceIndex;
+    // Counts the fades started on each source; a fade stops once a newer one starts on its source.
+    private Dictionary<AudioSource, int> fadeCounts = new Dictionary<AudioSource, int>();
 
     void Awake() 
     {
@@ -76,6 +78,8 @@ public class MusicManager : MonoBehaviour
     {
         float startTime = 0;
         float startVolume = source.volume;
+        fadeCounts.TryGetValue(source, out int fade);
+        fadeCounts[source] = ++fade;
 
         if (targetVolume > 0 && !source.isPlaying)
         {
@@ -84,7 +88,7 @@ public class MusicManager : MonoBehaviour
 
         if (source.volume < targetVolume)
         {
-            while (source.volume < targetVolume)
+            while (source.volume < targetVolume && fadeCounts[source] == fade)
             {
                 startTime += Time.deltaTime;
                 source.volume = Mathf.Lerp(startVolume, targetVolume, startTime / delay);
@@ -93,7 +97,7 @@ public class MusicManager : MonoBehaviour
         }
         else if (source.volume > targetVolume)
         {
-            while (source.volume > targetVolume)
+            while (source.volume > targetVolume && fadeCounts[source] == fade)
             {
                 startTime += Time.deltaTime;
                 source.volume = Mathf.Lerp(startVolume, targetVolume, startTime / delay);
@@ -101,7 +105,7 @@ public class MusicManager : MonoBehaviour
             }
         }
 
-        if (targetVolume == 0)
+        if (targetVolume == 0 && fadeCounts[source] == fade)
         {
             source.Stop();
         }

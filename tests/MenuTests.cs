@@ -50,6 +50,15 @@ public class MenuTests
         Assert.False(ambience.isPlaying);
         Assert.Equal(1, m.curMusicSourceIndex);
         Assert.True(m.musicSources[1].source.isPlaying);
+        // Switching back within the fade stops the source faded out again and leaves the other
+        // playing at its full volume.
+        m.PlaySpecificMusicSource(0);
+        Run(1f);
+        m.PlaySpecificMusicSource(1);
+        Run(2.5f);
+        Assert.False(ambience.isPlaying);
+        Assert.True(m.musicSources[1].source.isPlaying);
+        Assert.Equal(m.musicSources[1].maxVolume, m.musicSources[1].source.volume, 2);
 
         // Playing solo from the online screen gives the button sound.
         Commands.Run("type GuestName Tester", TextWriter.Null);
