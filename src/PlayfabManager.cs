@@ -17,6 +17,9 @@ public class PlayfabManager : MonoBehaviour
     public bool loggedIn;
     public string displayName;
     public string uniqueID;
+    // Set when a name update succeeds after the account info was asked for, so the older name in
+    // that reply does not replace it.
+    bool displayNameSetSinceAccountInfo;
 
     [Header("Manually Set")]
     public string titleID;
@@ -173,6 +176,7 @@ public class PlayfabManager : MonoBehaviour
             // The local name changes only once the server has accepted it, so a rejected name
             // leaves the previous value in place.
             displayName = n;
+            displayNameSetSinceAccountInfo = true;
             ev_OnDisplayNameSetSuccess?.Invoke();
         }, (PlayFabError error) =>
         {
@@ -182,13 +186,14 @@ public class PlayfabManager : MonoBehaviour
 
     void GetPlayfabAccountInfo()
     {
+        displayNameSetSinceAccountInfo = false;
         PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), (GetAccountInfoResult result) =>
         {
             Debug.Log(string.Format("You got the account info: {0}", result));
             Debug.Log("Display Name: " + result.AccountInfo.TitleInfo.DisplayName);
             Debug.Log("PlayfabID: " + result.AccountInfo.PlayFabId);
 
-            displayName = result.AccountInfo.TitleInfo.DisplayName;
+            if (!displayNameSetSinceAccountInfo) displayName = result.AccountInfo.TitleInfo.DisplayName;
             uniqueID = result.AccountInfo.PlayFabId;
 
             // ev_OnRegisterOrLogin fires only after the account info arrives, so listeners can

@@ -14,6 +14,7 @@ using UnityEngine.SceneManagement;
 public class PlayfabUI : MonoBehaviour
 {
     public bool loggedIn;
+    bool guestLoginPending;
 
     /// <summary>
     /// The screen numbers in these comments are the indexes OpenScreen expects, so allScreens must
@@ -206,11 +207,12 @@ public class PlayfabUI : MonoBehaviour
 
     void Update()
     {
-        // The guest login button stays disabled while the visible name field is empty.
+        // The guest login button stays disabled while the visible name field is empty or a guest
+        // login is waiting for its answer.
         if (loginAsGuestUI.mainUIPanel.activeInHierarchy
             && loginAsGuestUI.userNameIF.gameObject.activeInHierarchy)
         {
-            loginAsGuestUI.loginBTN.interactable = loginAsGuestUI.userNameIF.text != string.Empty;
+            loginAsGuestUI.loginBTN.interactable = loginAsGuestUI.userNameIF.text != string.Empty && !guestLoginPending;
         }
     }
 
@@ -297,6 +299,7 @@ public class PlayfabUI : MonoBehaviour
     public void LoginAsGuest()
     {
         loginAsGuestUI.loginBTN.interactable = false;
+        guestLoginPending = true;
         notificationMessage.text = "Logging in\nplease wait";
 
         // The field's visibility decides the name source, which is the typed text or the name
@@ -383,6 +386,7 @@ public class PlayfabUI : MonoBehaviour
     {
         // Every error path unlocks all login and register buttons so the player can try again.
         loginAsGuestUI.loginBTN.interactable = true;
+        guestLoginPending = false;
 
         errorText.text = message;
 

@@ -71,7 +71,7 @@ public class WooCommerceAPI : MonoBehaviour
         string url = "https://shop.example/wp-json/game/v1/login";
         string json = "{\"email\": \"" + EscapeJson(email) + "\", \"password\": \"" + EscapeJson(password) + "\"}";
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST")
+        using UnityWebRequest request = new UnityWebRequest(url, "POST")
         {
             uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json)),
             downloadHandler = new DownloadHandlerBuffer()
@@ -103,7 +103,7 @@ public class WooCommerceAPI : MonoBehaviour
 
         string url = $"{baseURL}?email={UnityWebRequest.EscapeURL(email ?? "")}";
 
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
 
         string authHeader = "Basic " + System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(consumerKey + ":" + consumerSecret));
         request.SetRequestHeader("Authorization", authHeader);
@@ -114,7 +114,11 @@ public class WooCommerceAPI : MonoBehaviour
 
         if (request.result == UnityWebRequest.Result.Success)
         {
-            loggedIn = true;
+            // An e-mail that no customer has comes back as an empty list, which logs nobody in.
+            if (request.downloadHandler.text.Trim() != "[]")
+            {
+                loggedIn = true;
+            }
 
             Debug.Log($"Account Data: {request.downloadHandler.text}");
         }
@@ -139,7 +143,7 @@ public class WooCommerceAPI : MonoBehaviour
 
         string jsonData = "{\"email\": \"" + EscapeJson(email) + "\", \"username\": \"" + EscapeJson(username) + "\", \"password\": \"" + EscapeJson(password) + "\"}";
 
-        UnityWebRequest request = new UnityWebRequest(post_url, "POST")
+        using UnityWebRequest request = new UnityWebRequest(post_url, "POST")
         {
             uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(jsonData)),
             downloadHandler = new DownloadHandlerBuffer()

@@ -125,6 +125,10 @@ public class ShopTests
     {
         string email = NewEmail(), name = "U" + Guid.NewGuid().ToString("N");
         Start();
+        // A look-up that finds no account logs nobody in.
+        WooCommerceAPI.instance.GetUserAccount(NewEmail());
+        Do();
+        Assert.False(WooCommerceAPI.instance.loggedIn);
         Register(email, name, "pw1234");
         // The look-up's answer is only logged.
         string log = Logs.During(() =>

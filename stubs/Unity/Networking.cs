@@ -40,7 +40,7 @@ namespace UnityEngine.Networking
         public override bool keepWaiting => !task.IsCompleted;
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -66,6 +66,13 @@ namespace UnityEngine.Networking
         {
             this.url = url;
             this.method = method;
+        }
+
+        // Nothing native is held here: the handlers are let go.
+        public void Dispose()
+        {
+            uploadHandler = null;
+            downloadHandler = null;
         }
 
         public static UnityWebRequest Get(string url)
