@@ -146,7 +146,7 @@ public class DeckBuildingManager : MonoBehaviour
         // Count the number of cards of the same type and rarity
         var cardTypeSet = organizedCardSets.Find(x => x.type == card.type);
         // Copies of this exact card are matched by asset name, not by reference.
-        int sameTypeCount = addedCards.FindAll(c => c == card.name).Count;
+        int sameCardCount = addedCards.FindAll(c => c == card.name).Count;
         int sameTypeAndRarityCount = 0;
         // Counts deck cards that belong to this card's type set and share its rarity; names found
         // in no set of this type are ignored.
@@ -176,7 +176,7 @@ public class DeckBuildingManager : MonoBehaviour
         int remainingDeckSlots = totalDeckSize - addedCards.Count;
         // A rarity with no entry in rarityCardLimits can never be added. Each limit is a strict
         // "<" against the count before adding, so maxDuplicate = 2 allows exactly two copies.
-        bool canAddToDeck = limits != null && sameRarityCount < limits.maxCombined && sameTypeAndRarityCount < limits.maxPerType && sameTypeCount < limits.maxDuplicate && addedCards.Count < totalDeckSize;
+        bool canAddToDeck = limits != null && sameRarityCount < limits.maxCombined && sameTypeAndRarityCount < limits.maxPerType && sameCardCount < limits.maxDuplicate && addedCards.Count < totalDeckSize;
 
         // Ensure that the remaining slots are enough to reach the guardian requirement
         if (card.type != FirestormIDSystem.CardType.Guardian && (remainingDeckSlots + currentGuardianCount) <= guardianRequirement)
@@ -186,10 +186,10 @@ public class DeckBuildingManager : MonoBehaviour
 
         addToDeckButton.interactable = canAddToDeck;
 
-        bool canRemoveFromDeck = sameTypeCount > 0;
+        bool canRemoveFromDeck = sameCardCount > 0;
         removeFromDeckButton.interactable = canRemoveFromDeck;
         // Shows 0 as the maximum when the rarity has no limit entry.
-        currentCardStatusText.text = $"{sameTypeCount}/{(limits?.maxDuplicate ?? 0)}";
+        currentCardStatusText.text = $"{sameCardCount}/{(limits?.maxDuplicate ?? 0)}";
         // Displays a one-based position, e.g. "3|12".
         cardIndexText.text = (organizedCardSets[currentCardSetIndex].currentCardIndex + 1) + "|" + organizedCardSets[currentCardSetIndex].cards.Count;
     }

@@ -212,7 +212,7 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
         GameObject PlayerObj = PhotonNetwork.Instantiate("PhotonPrefabs/Player", Vector3.zero, Quaternion.identity);
         Player player = PlayerObj.GetComponent<PhotonView>().Owner;
 
-        ownTeamIndex = PhotonNetworkManager.instance.GetOtherPlayerIndex(player);
+        ownTeamIndex = PhotonNetworkManager.instance.GetPlayerIndex(player);
 
         camTransform.position = allTeams[ownTeamIndex].camPoint.position;
         camTransform.rotation = allTeams[ownTeamIndex].camPoint.rotation;
@@ -691,25 +691,25 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
 
     public void SwapLane(CardManager user, CardManager target)
 {
-    SlotManager allyStart = user.currentSlot;
-    SlotManager enemyStart = target.currentSlot;
+    SlotManager userStart = user.currentSlot;
+    SlotManager targetStart = target.currentSlot;
 
     // If either card has no slot, do nothing
-    if (allyStart == null || enemyStart == null)
+    if (userStart == null || targetStart == null)
     {
         Debug.LogWarning("Swap failed: one of the cards has no slot.");
         return;
     }
 
     // Remove both cards from their original slots
-    allyStart.inSlotCards.Remove(user);
-    enemyStart.inSlotCards.Remove(target);
+    userStart.inSlotCards.Remove(user);
+    targetStart.inSlotCards.Remove(target);
 
-    // Move ally to enemyStart
-    user.MoveToSlot(enemyStart, true);
+    // Move user to targetStart
+    user.MoveToSlot(targetStart, true);
 
-    // Move enemy to allyStart
-    target.MoveToSlot(allyStart, true);
+    // Move target to userStart
+    target.MoveToSlot(userStart, true);
 
     // Show message for game play
     ShowGameplayMessage($"{user.card.visualName} swapped lanes with {target.card.visualName}.");
@@ -1033,9 +1033,9 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
         target.UpdateHPLinkLine();
 
         // Set both to the combined HP
-        float avrHealth = user.currentHealth + target.currentHealth;
-        OverrideCurrentHealth(user, avrHealth);
-        OverrideCurrentHealth(target, avrHealth);
+        float combinedHealth = user.currentHealth + target.currentHealth;
+        OverrideCurrentHealth(user, combinedHealth);
+        OverrideCurrentHealth(target, combinedHealth);
     }
 
     [PunRPC]

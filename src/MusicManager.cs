@@ -74,9 +74,9 @@ public class MusicManager : MonoBehaviour
         StartCoroutine(FadeMusicSource(musicSources[curMusicSourceIndex].source, musicSources[curMusicSourceIndex].maxVolume, 2));
     }
 
-    private IEnumerator FadeMusicSource(AudioSource source, float targetVolume, float delay)
+    private IEnumerator FadeMusicSource(AudioSource source, float targetVolume, float duration)
     {
-        float startTime = 0;
+        float elapsed = 0;
         float startVolume = source.volume;
         fadeCounts.TryGetValue(source, out int fade);
         fadeCounts[source] = ++fade;
@@ -90,8 +90,8 @@ public class MusicManager : MonoBehaviour
         {
             while (source.volume < targetVolume && fadeCounts[source] == fade)
             {
-                startTime += Time.deltaTime;
-                source.volume = Mathf.Lerp(startVolume, targetVolume, startTime / delay);
+                elapsed += Time.deltaTime;
+                source.volume = Mathf.Lerp(startVolume, targetVolume, elapsed / duration);
                 yield return null;
             }
         }
@@ -99,8 +99,8 @@ public class MusicManager : MonoBehaviour
         {
             while (source.volume > targetVolume && fadeCounts[source] == fade)
             {
-                startTime += Time.deltaTime;
-                source.volume = Mathf.Lerp(startVolume, targetVolume, startTime / delay);
+                elapsed += Time.deltaTime;
+                source.volume = Mathf.Lerp(startVolume, targetVolume, elapsed / duration);
                 yield return null;
             }
         }

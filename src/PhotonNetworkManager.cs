@@ -236,7 +236,7 @@ public class PhotonNetworkManager : MonoBehaviourPunCallbacks, IOnEventCallback
     /// The team index of that player's side: PlayerList is ordered by actor number, so both clients
     /// give each player the same index.
     /// </summary>
-    public int GetOtherPlayerIndex(Player player)
+    public int GetPlayerIndex(Player player)
     {
         return Array.FindIndex(PhotonNetwork.PlayerList, p => p.ActorNumber == player.ActorNumber);
     }

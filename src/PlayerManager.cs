@@ -12,7 +12,7 @@ public class PlayerManager : MonoBehaviour
     {
         
 
-        teamIndex = PhotonNetworkManager.instance.GetOtherPlayerIndex(PV.Owner);
+        teamIndex = PhotonNetworkManager.instance.GetPlayerIndex(PV.Owner);
 
         GameManager.instance.AssignInTeam(this, teamIndex);
 
