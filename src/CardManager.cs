@@ -365,7 +365,7 @@ public class CardManager : MonoBehaviour
 
             if (slotFound.slotType == FirestormIDSystem.BoardSlotType.Board && slotFound.dropCardTypes.Count > 0 && slotFound.dropCardTypes.Contains(card.type))
             {
-                // ✅ Door to Darkness condition check
+                // Door to Darkness condition check
                 if (card.passiveAbilities.Any(a => a is DoorToDarknessAbility))
                 {
                     if (GameManager.instance.GetTotalPlayedClassCount(FirestormIDSystem.GuardianClass.Sneak) < 3)
@@ -376,7 +376,7 @@ public class CardManager : MonoBehaviour
                     }
                 }
 
-                // ✅ Rythguard Citadel condition check
+                // Rythguard Citadel condition check
                 if (card.passiveAbilities.Any(a => a is RythguardCitadelAbility))
                 {
                     if (!GameManager.instance.HaveTwoFieldCardsExpiredInMatch())
@@ -431,7 +431,7 @@ public class CardManager : MonoBehaviour
                     {
                         CardManager old = slotFound.inSlotCards[0];
 
-                        // ✅ Trigger Unequip if replacing Equipment
+                        // Trigger Unequip if replacing Equipment
                         if (old.card.type == FirestormIDSystem.CardType.Equipment)
                         {
                              // An Equipment being replaced fires OnUnequip and clears both links
@@ -474,7 +474,7 @@ public class CardManager : MonoBehaviour
 
                     if (card.type == FirestormIDSystem.CardType.Guardian)
                     {
-                        // ✅ Check existing Equipment in slot to link to new Guardian
+                        // Check existing Equipment in slot to link to new Guardian
                         SlotManager equipSlot = GameManager.instance.GetEquipmentSlotInLane(teamIndex, slotFound.lane);
                         if (equipSlot != null && equipSlot.inSlotCards.Count > 0)
                         {
@@ -498,7 +498,7 @@ public class CardManager : MonoBehaviour
                         // Default rush check (natural keyword)
                         bool isRush = card.guardianClasses.Contains(FirestormIDSystem.GuardianClass.Rush);
 
-                        // ✅ Only grant Rush to Thrust Knights if "Call to Arms" is active on the board
+                        // Only grant Rush to Thrust Knights if "Call to Arms" is active on the board
                         bool grantedRushByCallToArms = false;
 
                         if (card.name == "Thrust_Knight")
@@ -517,10 +517,10 @@ public class CardManager : MonoBehaviour
                         }
 
                         TriggerPassive(TriggerEvent.OnSummon);
-                        // ✅ Apply Dreamer's Realm buff check on summon
+                        // Apply Dreamer's Realm buff check on summon
                         ApplyDreamersRealmBuffIfPresent();
 
-                        // ✅ Guardian Academy Heal
+                        // Guardian Academy Heal
                         ApplyGuardianAcademyHealIfPresent();
                     }
 
@@ -533,7 +533,7 @@ public class CardManager : MonoBehaviour
                             guardian.linkedEquipmentOfGuardian = this;
                             GameManager.instance.SyncEquipmentLink(guardian, this);
 
-                            // ✅ Trigger Equipment Effect on Equip
+                            // Trigger Equipment Effect on Equip
                             TriggerEquipmentAbilities(TriggerEvent.OnEquip); 
 
                             Debug.Log($"{card.name} equipped to {guardian.card.name}");
@@ -697,7 +697,7 @@ public class CardManager : MonoBehaviour
         {
             if (hit.collider.gameObject == gameObject) continue;
 
-            // ✅ GUARDIAN target detection
+            // GUARDIAN target detection
             CardManager enemyGuardian = hit.collider.GetComponent<CardManager>();
             // A card with zero attack finds no target, so its release can only become a lane swap.
             if (enemyGuardian != null && currentAttack > 0 && enemyGuardian.card.type == FirestormIDSystem.CardType.Guardian)
@@ -718,7 +718,7 @@ public class CardManager : MonoBehaviour
                 }
             }
 
-            // ✅ STRUCTURE target detection
+            // STRUCTURE target detection
             StructureManager attackedStruct = hit.collider.GetComponent<StructureManager>();
             if (attackedStruct != null &&
                 attackedStruct.currentHealth > 0 &&
@@ -736,7 +736,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        // ✅ A Tank in range must be targeted first (a release on no enemy may still be a lane swap)
+        // A Tank in range must be targeted first (a release on no enemy may still be a lane swap)
         CardManager tankGuardian = FindTankGuardianInAllLanes();
         if (tankGuardian != null && IsTargetInRange(tankGuardian.currentSlot.lane) && (attackedGuardian != null || attackedStructure != null))
         {
@@ -749,7 +749,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        // ✅ Check Confusion BEFORE attacking
+        // Check Confusion BEFORE attacking
         if (statuses.Contains(FirestormIDSystem.CardStatus.Confusion))
         {
             if (attackedGuardian != null)
@@ -764,7 +764,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        // ✅ If no status blocked the attack, resolve attack normally
+        // If no status blocked the attack, resolve attack normally
         if (attackedGuardian != null) // Attack Guardian if available
         {
             ExecuteBasicAttack(attackedGuardian);
@@ -777,7 +777,7 @@ public class CardManager : MonoBehaviour
             return;
         }
 
-        // ✅ Lane Swap Check (only applies if no attack happened)
+        // Lane Swap Check (only applies if no attack happened)
         foreach (var hit in hits)
         {
             CardManager otherCard = hit.collider.GetComponent<CardManager>();
@@ -824,7 +824,7 @@ public class CardManager : MonoBehaviour
 
                 GameManager.instance.ResolveBasicAttack(this, guardian);
 
-                // ✅ If this card has Holy Magic Rune, heal the linked Guardian
+                // If this card has Holy Magic Rune, heal the linked Guardian
                 if (this.HasEquipmentActiveAbility<HolyMagicRune_Ability>())
                 {
                     // The Holy Magic Rune heal uses the linked equipment as its source and heals
@@ -990,7 +990,7 @@ public class CardManager : MonoBehaviour
 
     public void AddStatus(FirestormIDSystem.CardStatus s)
     {
-        // ✅ Check for active Hot Springs — Block Burned
+        // Check for active Hot Springs — Block Burned
         if (s == FirestormIDSystem.CardStatus.Burned)
         {
             if (GameManager.instance.IsHotSpringsActive())
@@ -999,7 +999,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        // ✅ Check Apex Predator resist
+        // Check Apex Predator resist
         if (HasApexPredator())
         {
             if (s == FirestormIDSystem.CardStatus.Poison)
@@ -1014,7 +1014,7 @@ public class CardManager : MonoBehaviour
             }
         }
 
-        // ✅ Prevent adding if status is explicitly blocked
+        // Prevent adding if status is explicitly blocked
         if (IsImmuneTo(s))
         {
             Debug.Log($"{card.name} is immune to {s}, status not applied.");
@@ -1049,7 +1049,7 @@ public class CardManager : MonoBehaviour
             GameManager.instance.SyncCardStatus(teamIndex, cardIndex, statuses);
             Debug.Log($"{card.name} lost status: {s}");
 
-            // ✅ Create a context object
+            // Create a context object
             GameObject ctx = new GameObject("StatusBreakContext");
             var statusCtx = ctx.AddComponent<StatusBreakContext>();
             statusCtx.brokenStatus = s;
@@ -1057,7 +1057,7 @@ public class CardManager : MonoBehaviour
             // Trigger OnStatusBreak passive
             TriggerPassive(TriggerEvent.OnStatusBreak, ctx);
 
-            // ✅ Clean up context object
+            // Clean up context object
             Destroy(ctx);
         }
     }
@@ -1143,7 +1143,7 @@ public class CardManager : MonoBehaviour
 
             GameManager.instance.BlockTurnPlayerActions(false);
 
-            // ✅ Confusion passed → execute the original basic attack
+            // Confusion passed → execute the original basic attack
             ExecuteBasicAttack(basicAttackTarget);
         }
         else
@@ -1288,7 +1288,7 @@ public class CardManager : MonoBehaviour
                 {
                     GameManager.instance.ShowGameplayMessage("Not enough DZ Points!");
 
-                    // ✅ Auto deselect special ability (cancel the SelectAttackOrAbility)
+                    // Auto deselect special ability (cancel the SelectAttackOrAbility)
                     SelectAttackOrAbility(-1);
                     return;
                 }
@@ -1315,7 +1315,7 @@ public class CardManager : MonoBehaviour
 
                 // Deselected here as well: on an exhausted card SelectAttackOrAbility stops early.
                 selectedAbilityIndex = -1;
-                SelectAttackOrAbility(-1); // Auto Deslect Special Ability
+                SelectAttackOrAbility(-1); // Auto Deselect Special Ability
                 return;
             }
         }
@@ -1631,13 +1631,13 @@ public class CardManager : MonoBehaviour
                 {
                     if (ability is DreamersRealmAbility dreamerBuff)
                     {
-                        // ✅ Apply buff only if this card's attack is 0
+                        // Apply buff only if this card's attack is 0
                         if (currentAttack <= 0)
                         {
                             GameManager.instance.ResolveBuffAttack(fieldCard, this, dreamerBuff.buffAmount);
                             fieldCard.dreamersRealmBuffedGuardians.Add(this);
                         }
-                        return; // ✅ Only the first Dreamer's Realm found is applied
+                        return; // Only the first Dreamer's Realm found is applied
                     }
                 }
             }
@@ -1677,8 +1677,7 @@ public class CardManager : MonoBehaviour
 
             if (guardianAcademy == null) continue;
 
-            // ✅ Heal this new Guardian at summon
-            float maxHealth = GetMaxHealth();
+            // Heal this new Guardian at summon
             GameManager.instance.ResolveHeal(null, this, 10f);
             return;
         }
@@ -1730,7 +1729,7 @@ public class CardManager : MonoBehaviour
 
         if (GameManager.instance.IsPresenceOfTheEmperorActiveForTeam(teamIndex))
         {
-            healthBonus += 10; // ✅ +10 HP if PotE is active
+            healthBonus += 10; // +10 HP if PotE is active
         }
 
         if (card.type == FirestormIDSystem.CardType.Guardian && card.rarity <= FirestormIDSystem.CardRarity.Rare && GameManager.instance.IsGuardianAcademyActive())

@@ -93,7 +93,7 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
     public Dictionary<int, List<CardID>> discardedCardsPerTeam = new();
 
 
-    // Losing
+    // Network
     private PhotonView PV;
 
     // Action Blocking System
@@ -1074,7 +1074,7 @@ public class GameManager : MonoBehaviourPunCallbacks, IPunObservable
 
         if (cardM.currentHealth <= 0f)
         {
-            // Discard if health below 0
+            // Discard at 0 health or below
             cardM.TriggerPassive(TriggerEvent.OnDefeat, null);
             MoveCardToDiscardPile(cardM);
         }

@@ -179,8 +179,8 @@ public static class Ixdeto
 
     public static string GetLargeMoneyNumber(int number)
     {
-        // Groups digits by three with spaces, e.g. 1234567 gives "1 234 567"; zero gives an empty
-        // string.
+        // Groups digits by three with spaces, e.g. 1234567 gives "1 234 567"; smaller numbers keep
+        // the unused spaces, so zero gives "  ".
         return string.Format("{0:### ### ###}", number);
     }
 

@@ -25,7 +25,7 @@ public class WorldRecordPaceAbility : CardAbilityBase
         GameManager.instance.BlockTurnPlayerActions(true);
         GameManager.instance.SyncChoiceSelectionToPlayer(user.teamIndex, options, "Choose a Guardian to boost");
 
-        // Unlike the other prompts, any non-negative value ends the wait.
+        // Any non-negative value ends the wait.
         yield return new WaitUntil(() => GameManager.instance.selectedChoice >= 0);
         int selectedIndex = GameManager.instance.selectedChoice;
         GameManager.instance.selectedChoice = -1;
