@@ -32,7 +32,7 @@ public class GuardianAcademyBuff : CardAbilityBase
             // Relies on CardRarity ordering so that lower rarities compare as smaller.
             if (g.card.type == CardType.Guardian && g.card.rarity <= CardRarity.Uncommon)
             {
-                // A full heal: GetMaxHealth adds the hpBonus while this field card stands.
+                // A full heal: GetMaxHealth adds 10 max HP while this field card stands.
                 GameManager.instance.ResolveHeal(user, g, g.GetMaxHealth());
             }
         }
